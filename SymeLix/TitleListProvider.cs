@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace TorneNex.SymeLix
+{
+    /// <summary>
+    /// Reads a list data file below Data\MedicalCases whose entries carry a Title attribute, and
+    /// gives an item element with a Title child for each entry.
+    /// </summary>
+    internal class TitleListProvider
+    {
+        public static XElement LoadData(string theDataFileName)
+        {
+            string aFilePath = Path.Combine(PathProvider.Instance.ApplicationRootDirectoryPath, "Data", "MedicalCases", theDataFileName);
+            try
+            {
+                return XElement.Load(aFilePath);
+            }
+            catch (Exception e)
+            {
+                throw new GarralioToolException($"Load list data file '{aFilePath}' failed.", e);
+            }
+        }
+
+        public static List<XElement> GetTitleItems(string theDataFileName, string theItemName)
+        {
+            return LoadData(theDataFileName).Elements(theItemName)
+                                            .Select(anEntry => new XElement(theItemName, new XElement("Title", anEntry.Attribute("Title").Value)))
+                                            .ToList();
+        }
+    } // Class
+
+    public class QualificationListProvider
+    {
+        public static List<XElement> TitleItems
+        {
+            get { return TitleListProvider.GetTitleItems("Qualifications.xml", "Qualification"); }
+        }
+    } // Class
+
+    public class LateralityListProvider
+    {
+        public static List<XElement> TitleItems
+        {
+            get { return TitleListProvider.GetTitleItems("Lateralities.xml", "Laterality"); }
+        }
+    } // Class
+} // Namespace
