@@ -236,6 +236,14 @@ namespace TorneNex.SymeLix
             return aTitles.Count > 0 ? aTitles : null;
         }
 
+        /// <summary>
+        /// The location of that title; none for "allgemein" or a title the records do not hold.
+        /// </summary>
+        internal IEnumerable<XElement> GetLocations(string theTitle)
+        {
+            return myLocations.Elements("Notfallort").Where(aLocation => aLocation.Attribute("Titel").Value == theTitle).ToList();
+        }
+
         #endregion Public Methods ------------
 
         #region Private Methods --------------
