@@ -11,6 +11,19 @@ namespace TorneNex.SymeLix
     {
         #region Public Methods ---------------
 
+        public static StringWriter GetSequenceDescriptionXamlStringWriter(XElement theSequenceDescription)
+        {
+            return GetXamlStringWriter(theSequenceDescription, "SequenceDescription-Xaml.xslt");
+        }
+
+        /// <summary>
+        /// The scripts or the data pages of a training.
+        /// </summary>
+        public static StringWriter GetTrainingXamlStringWriter(XElement theTrainingData)
+        {
+            return GetXamlStringWriter(theTrainingData, "Training-Xaml.xslt");
+        }
+
         public static StringWriter GetXamlStringWriter(XElement theData, string theStylesheetFileName, XsltArgumentList theArguments = null)
         {
             return GetXamlStringWriter(theData, new FileInfo(Path.Combine(PathProvider.Instance.ApplicationRootDirectoryPath, "Data", "Xslt", theStylesheetFileName)), theArguments);
