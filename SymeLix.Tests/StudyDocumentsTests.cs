@@ -7,8 +7,6 @@ namespace TorneNex.SymeLix.Tests
 {
     public class StudyDocumentsTests : ApplicationRoot
     {
-        private static readonly XNamespace Xaml = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
-
         public StudyDocumentsTests()
         {
             MedicalRecordProvider.Instance.ReloadData();
@@ -17,11 +15,6 @@ namespace TorneNex.SymeLix.Tests
         private static XElement GetScriptData(string theStudyTitle, string theLocationTitle = "Garten")
         {
             return new MedicalRecordFactory().GetStudyScriptData(theStudyTitle, theLocationTitle, "Sanitätshelfer", "links", new[] { "Lärm", "Dunkelheit" });
-        }
-
-        private static string Text(XElement theXaml)
-        {
-            return string.Join("|", theXaml.Descendants(Xaml + "Paragraph").Select(aParagraph => aParagraph.Value));
         }
 
         [Fact]

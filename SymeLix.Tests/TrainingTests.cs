@@ -7,17 +7,10 @@ namespace TorneNex.SymeLix.Tests
 {
     public class TrainingTests : ApplicationRoot
     {
-        private static readonly XNamespace Xaml = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
-
         public TrainingTests()
         {
             MedicalRecordProvider.Instance.ReloadData();
             TrainingsProvider.Instance.ReloadData();
-        }
-
-        private static string Text(XElement theXaml)
-        {
-            return string.Join("|", theXaml.Descendants(Xaml + "Paragraph").Select(aParagraph => aParagraph.Value));
         }
 
         private static Training UserTraining()

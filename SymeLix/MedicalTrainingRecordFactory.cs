@@ -20,7 +20,8 @@ namespace TorneNex.SymeLix
         public XElement GetTrainingDataPagesData(Training theTraining)
         {
             return GetTrainingData("TrainingDataPages", theTraining,
-                                   aSequence => new MedicalRecordFactory().GetStudyDataPageData(Screenplay.GetStudyTitle(aSequence)));
+                                   aSequence => new MedicalRecordFactory().GetStudyDataPageData(Screenplay.GetStudyTitle(aSequence)),
+                                   aSequence => null);
         }
 
         public XElement GetTrainingCallSheetsData(Training theTraining, string theQualificationTitle)
@@ -44,21 +45,33 @@ namespace TorneNex.SymeLix
                                                                                               Screenplay.GetLocationTitle(aSequence),
                                                                                               theQualificationTitle,
                                                                                               Screenplay.GetLateralityTitle(aSequence),
-                                                                                              Screenplay.GetStressFactorsTitles(aSequence)));
+                                                                                              Screenplay.GetStressFactorsTitles(aSequence)),
+                                   aSequence => aSequence.Element("LocationPatient"));
         }
 
-        private XElement GetTrainingData(string theName, Training theTraining, Func<XElement, XElement> theStudyRecord)
+        /// <summary>
+        /// An exercise's location scene leads the records, and each record carries its actor's
+        /// patient location.
+        /// </summary>
+        private XElement GetTrainingData(string theName, Training theTraining, Func<XElement, XElement> theStudyRecord, Func<XElement, XElement> theSequenceAddition)
         {
             try
             {
                 return new XElement(theName,
                                     new XAttribute("Titel", theTraining.Title ?? ""),
-                                    theTraining.Sequences.Select(aSequence => theStudyRecord(aSequence)));
+                                    (theTraining as Exercise)?.LocationScene,
+                                    theTraining.Sequences.Select(aSequence => AddToRecord(theStudyRecord(aSequence), theSequenceAddition(aSequence))));
             }
             catch (Exception e)
             {
                 throw new GarralioToolException($"Get {theName} data of training '{theTraining.Title}' failed.", e);
             }
+        }
+
+        private static XElement AddToRecord(XElement theRecord, XElement theAddition)
+        {
+            theRecord.Add(theAddition);
+            return theRecord;
         }
 
         #endregion Private Methods -----------

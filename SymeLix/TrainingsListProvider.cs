@@ -36,7 +36,8 @@ namespace TorneNex.SymeLix
                                    new XElement("DataFilePath", aFilePath),
                                    aTraining.InformationFileName == null ? null : new XElement("InformationFileName", aTraining.InformationFileName),
                                    aTraining.InformationFilePath == null ? null : new XElement("InformationFilePath", aTraining.InformationFilePath),
-                                   new XElement("InformationFileStatusFlag", aTraining.InformationFilePath == null ? "False" : "True"));
+                                   new XElement("InformationFileStatusFlag", aTraining.InformationFilePath == null ? "False" : "True"),
+                                   (aTraining as Exercise)?.LocationScene);
                 }
                 catch (Exception e)
                 {

@@ -26,11 +26,4 @@
     <Paragraph><xsl:value-of select="Beschreibung" /></Paragraph>
   </xsl:template>
 
-  <!-- The place of an exercise's patient or the exercise's location scene: its messages. -->
-  <xsl:template match="LocationPatient | LocationScene">
-    <xsl:call-template name="Line">
-      <xsl:with-param name="Label"><xsl:choose><xsl:when test="self::LocationScene">Einsatzort <xsl:value-of select="@DisplayTitle" /></xsl:when><xsl:otherwise>Patientenort <xsl:value-of select="@DisplayTitleAdding" /></xsl:otherwise></xsl:choose></xsl:with-param>
-      <xsl:with-param name="Value"><xsl:for-each select="Message"><xsl:if test="position() &gt; 1"> / </xsl:if><xsl:value-of select="." /></xsl:for-each></xsl:with-param>
-    </xsl:call-template>
-  </xsl:template>
 </xsl:stylesheet>

@@ -7,7 +7,7 @@
 
   <xsl:template match="/">
     <FlowDocument FontFamily="Segoe UI" FontSize="14" PagePadding="48" ColumnWidth="10000">
-      <xsl:apply-templates select="//StudyScript | //StudyDataPage | /Fallbeispiel" />
+      <xsl:apply-templates select="/*/LocationScene | //StudyScript | //StudyDataPage | /Fallbeispiel" />
     </FlowDocument>
   </xsl:template>
 
@@ -44,5 +44,12 @@
         <xsl:call-template name="Items"><xsl:with-param name="Items" select="Leitsymptom" /></xsl:call-template>
       </xsl:if>
     </xsl:for-each>
+  </xsl:template>
+  <!-- The place of an exercise's patient or the exercise's location scene: its messages. -->
+  <xsl:template match="LocationPatient | LocationScene">
+    <xsl:call-template name="Line">
+      <xsl:with-param name="Label"><xsl:choose><xsl:when test="self::LocationScene">Einsatzort <xsl:value-of select="@DisplayTitle" /></xsl:when><xsl:otherwise>Patientenort <xsl:value-of select="@DisplayTitleAdding" /></xsl:otherwise></xsl:choose></xsl:with-param>
+      <xsl:with-param name="Value"><xsl:for-each select="Message"><xsl:if test="position() &gt; 1"> / </xsl:if><xsl:value-of select="." /></xsl:for-each></xsl:with-param>
+    </xsl:call-template>
   </xsl:template>
 </xsl:stylesheet>

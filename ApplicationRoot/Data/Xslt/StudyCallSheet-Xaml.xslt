@@ -8,6 +8,7 @@
     <Section BreakPageBefore="{position() &gt; 1}">
       <xsl:call-template name="Heading"><xsl:with-param name="Text" select="concat('Einsatzmeldung: ', @Titel)" /></xsl:call-template>
       <xsl:call-template name="Line"><xsl:with-param name="Label">Notfallort</xsl:with-param><xsl:with-param name="Value" select="@Notfallort" /></xsl:call-template>
+      <xsl:apply-templates select="LocationPatient" />
       <xsl:call-template name="Line"><xsl:with-param name="Label">Meldung</xsl:with-param><xsl:with-param name="Value" select="Meldung" /></xsl:call-template>
     </Section>
   </xsl:template>

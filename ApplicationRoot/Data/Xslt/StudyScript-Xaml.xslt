@@ -15,6 +15,7 @@
       <xsl:call-template name="Subheading"><xsl:with-param name="Text">Fallbeispiel</xsl:with-param></xsl:call-template>
       <Paragraph><xsl:value-of select="Beschreibung" /></Paragraph>
       <xsl:call-template name="Emergencys" />
+      <xsl:apply-templates select="LocationPatient" />
       <xsl:for-each select="Notfallort">
         <Paragraph><xsl:value-of select="Beschreibung" /></Paragraph>
       </xsl:for-each>

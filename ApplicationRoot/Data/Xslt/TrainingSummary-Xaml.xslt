@@ -15,9 +15,10 @@
     <xsl:call-template name="Heading"><xsl:with-param name="Text" select="@Title" /></xsl:call-template>
     <xsl:call-template name="Line"><xsl:with-param name="Label">Ersteller</xsl:with-param><xsl:with-param name="Value" select="@Creator" /></xsl:call-template>
     <xsl:call-template name="Line"><xsl:with-param name="Label">Informationsdatei</xsl:with-param><xsl:with-param name="Value" select="@InformationFileName" /></xsl:call-template>
+    <xsl:apply-templates select="LocationScene" />
     <List MarkerStyle="Decimal">
       <xsl:for-each select="Scene | Actor">
-        <ListItem><Paragraph><xsl:value-of select="StoryBook" /><xsl:if test="string(Location)"> (<xsl:value-of select="Location" />)</xsl:if></Paragraph></ListItem>
+        <ListItem><Paragraph><xsl:value-of select="StoryBook" /><xsl:if test="string(Location)"> (<xsl:value-of select="Location" />)</xsl:if><xsl:if test="LocationPatient"> (<xsl:value-of select="LocationPatient/@DisplayTitleAdding" />)</xsl:if></Paragraph></ListItem>
       </xsl:for-each>
     </List>
   </xsl:template>
