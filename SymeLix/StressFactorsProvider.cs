@@ -59,7 +59,7 @@ namespace TorneNex.SymeLix
 
         public void ReloadData()
         {
-            myData = TitleListProvider.LoadData("StressFactors.xml");
+            myData = TitleListProvider.LoadData("MedicalCases", "StressFactors.xml");
         }
 
         #endregion Public Methods ------------

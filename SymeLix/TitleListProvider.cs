@@ -7,14 +7,14 @@ using System.Xml.Linq;
 namespace TorneNex.SymeLix
 {
     /// <summary>
-    /// Reads a list data file below Data\MedicalCases whose entries carry a Title attribute, and
-    /// gives an item element with a Title child for each entry.
+    /// Reads the data files below Data; gives an item element with a Title child for each entry of
+    /// a list in Data\MedicalCases whose entries carry a Title attribute.
     /// </summary>
     internal class TitleListProvider
     {
-        public static XElement LoadData(string theDataFileName)
+        public static XElement LoadData(params string[] theDataFilePathParts)
         {
-            string aFilePath = Path.Combine(PathProvider.Instance.ApplicationRootDirectoryPath, "Data", "MedicalCases", theDataFileName);
+            string aFilePath = Path.Combine(PathProvider.Instance.ApplicationRootDirectoryPath, "Data", Path.Combine(theDataFilePathParts));
             try
             {
                 return XElement.Load(aFilePath);
@@ -27,7 +27,7 @@ namespace TorneNex.SymeLix
 
         public static List<XElement> GetTitleItems(string theDataFileName, string theItemName)
         {
-            return LoadData(theDataFileName).Elements(theItemName)
+            return LoadData("MedicalCases", theDataFileName).Elements(theItemName)
                                             .Select(anEntry => new XElement(theItemName, new XElement("Title", anEntry.Attribute("Title").Value)))
                                             .ToList();
         }
