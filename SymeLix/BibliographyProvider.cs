@@ -5,7 +5,8 @@ using System.Xml.Linq;
 namespace TorneNex.SymeLix
 {
     /// <summary>
-    /// The references of the bibliography, Data\Bibliography\Bibliography.xml.
+    /// The references of the bibliography, Data\Bibliography\Bibliography.xml; IllustrationsProvider
+    /// gives those of the illustrations alike.
     /// </summary>
     public class BibliographyProvider
     {
@@ -17,14 +18,20 @@ namespace TorneNex.SymeLix
 
         #region Fields ------------------
 
-        private XElement myData = TitleListProvider.LoadData("Bibliography", "Bibliography.xml");
+        private readonly XElement myData;
 
         #endregion Fields ---------------
 
         #region Construction and Finalization - Singleton Pattern with late construction ----
 
         private BibliographyProvider()
+            : this("Bibliography", "Bibliography.xml")
         {
+        }
+
+        protected BibliographyProvider(params string[] theDataFilePathParts)
+        {
+            myData = TitleListProvider.LoadData(theDataFilePathParts);
         }
 
         public static BibliographyProvider Instance

@@ -1,13 +1,9 @@
-using System.Collections.Generic;
-using System.Linq;
-using System.Xml.Linq;
-
 namespace TorneNex.SymeLix
 {
     /// <summary>
     /// The references of the illustrations, Data\Illustrations\Illustrations.xml.
     /// </summary>
-    public class IllustrationsProvider
+    public class IllustrationsProvider : BibliographyProvider
     {
         #region Singleton
 
@@ -15,19 +11,14 @@ namespace TorneNex.SymeLix
 
         #endregion Singleton
 
-        #region Fields ------------------
-
-        private XElement myData = TitleListProvider.LoadData("Illustrations", "Illustrations.xml");
-
-        #endregion Fields ---------------
-
         #region Construction and Finalization - Singleton Pattern with late construction ----
 
         private IllustrationsProvider()
+            : base("Illustrations", "Illustrations.xml")
         {
         }
 
-        public static IllustrationsProvider Instance
+        public static new IllustrationsProvider Instance
         {
             get
             {
@@ -38,15 +29,6 @@ namespace TorneNex.SymeLix
         }
 
         #endregion Construction and Finalization ---------------------------
-
-        #region Properties and Methods -------
-
-        public IEnumerable<XAttribute> ReferenceTitles
-        {
-            get { return myData.Elements("Reference").Select(aReference => aReference.Attribute("title")).ToList(); }
-        }
-
-        #endregion Properties and Methods ----
 
     } // Class
 } // Namespace

@@ -210,10 +210,8 @@ namespace TorneNex.SymeLix
             XElement aStudy = GetStudy(theStudyTitle);
             if (aStudy.Element("Notfallart") != null)
                 return aStudy.Elements("Notfallart").ToList();
-            return myEmergencys.Where(aRecord => aStudy.Attribute("Notfallart") != null && aRecord.Data.Attribute("Titel").Value == aStudy.Attribute("Notfallart").Value)
-                               .Select(aRecord => aRecord.Data)
-                               .Take(1)
-                               .ToList();
+            MedicalRecord anEmergency = aStudy.Attribute("Notfallart") == null ? null : GetRecord(myEmergencys, aStudy.Attribute("Notfallart").Value);
+            return anEmergency == null ? new List<XElement>() : new List<XElement> { anEmergency.Data };
         }
 
         public bool IsEmergencyTitle(string theTitle)

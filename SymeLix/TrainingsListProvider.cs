@@ -30,13 +30,14 @@ namespace TorneNex.SymeLix
                 try
                 {
                     T aTraining = theLoad(aFilePath);
+                    string anInformationFilePath = aTraining.InformationFilePath;
                     aTitleItem.Add(new XElement("Title", aTraining.Title),
                                    new XElement("DisplayTitle", aTraining.Title),
                                    new XElement("DataFileName", Path.GetFileName(aFilePath)),
                                    new XElement("DataFilePath", aFilePath),
                                    aTraining.InformationFileName == null ? null : new XElement("InformationFileName", aTraining.InformationFileName),
-                                   aTraining.InformationFilePath == null ? null : new XElement("InformationFilePath", aTraining.InformationFilePath),
-                                   new XElement("InformationFileStatusFlag", aTraining.InformationFilePath == null ? "False" : "True"),
+                                   anInformationFilePath == null ? null : new XElement("InformationFilePath", anInformationFilePath),
+                                   new XElement("InformationFileStatusFlag", anInformationFilePath == null ? "False" : "True"),
                                    (aTraining as Exercise)?.LocationScene);
                 }
                 catch (Exception e)
