@@ -12,11 +12,11 @@
     <Section>
       <Paragraph>
         <xsl:for-each select="document('')/*/p:Pages/p:Page">
+          <xsl:if test="position() &gt; 1"> | </xsl:if>
           <xsl:choose>
             <xsl:when test=". = $Page"><Bold><xsl:value-of select="." /></Bold></xsl:when>
             <xsl:otherwise><Hyperlink NavigateUri="/Presentation/StudyPresentation::{$Study/@Titel}##{.}"><xsl:value-of select="." /></Hyperlink></xsl:otherwise>
           </xsl:choose>
-          <xsl:text>   </xsl:text>
         </xsl:for-each>
       </Paragraph>
       <xsl:call-template name="Heading"><xsl:with-param name="Text" select="concat($Page, ': ', @Titel)" /></xsl:call-template>
