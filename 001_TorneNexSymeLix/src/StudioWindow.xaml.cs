@@ -716,8 +716,8 @@ namespace TorneNex.SymeLix
       // Walks up ListBoxItem, inner ListBox, Expander, StackPanel, outer ListBox to find which
       // side the file is listed on. This depends on the nesting built in GetArchiveListBoxItem.
       string myRepositoryType = ((((theListBoxItem.Parent as ListBox).Parent as Expander).Parent as StackPanel).Parent as ListBox).Name == myArchivePooledListBox.Name
-        ? "Archive/Exercises"
-        : "Data-Archive/Exercises";
+        ? "Archive/Übungen"
+        : "Data-Archive/Übungen";
       string myRepositoryName = (((theListBoxItem.Parent as ListBox).Parent as Expander).Header as TextBlock).Text;
       string myFileName = (theListBoxItem.Content as TextBlock).Text;
       return new FileInfo(String.Format("{0}\\{1}\\{2}", myRepositoryType, myRepositoryName, myFileName));
