@@ -96,8 +96,9 @@ namespace TorneNex.SymeLix
         /// </summary>
         internal (XElement Xaml, string Title) GetDocumentXaml(string theUniformDocumentIdentifier, Training theTraining, string theQualificationTitle)
         {
-            string aKind = theTraining is Exercise ? "Exercise" : "Training";
-            string aTitle = $"{(theTraining is Exercise ? "Übung" : "Training")}: {theTraining.Title}";
+            bool anIsExercise = theTraining is Exercise;
+            string aKind = anIsExercise ? "Exercise" : "Training";
+            string aTitle = $"{(anIsExercise ? "Übung" : "Training")}: {theTraining.Title}";
             switch (theUniformDocumentIdentifier.StartsWith(aKind) ? theUniformDocumentIdentifier.Substring(aKind.Length) : null)
             {
                 case "Scripts":
@@ -124,7 +125,7 @@ namespace TorneNex.SymeLix
                     string[] aPresentation = anIdentifier[1].Split(new[] { "##" }, StringSplitOptions.None);
                     return (MedicalRecordXamlEngine.GetPresentationXamlXElement(theDocumentData, aPresentation[1]), $"Präsentation: {aPresentation[0]}; {aPresentation[1]}");
                 case "StatusReport":
-                    return (GetXamlXElement(theDocumentData, "StatusReport-Xaml.xslt"), aTitle);
+                    return (XamlEngine.GetXamlXElement(theDocumentData, "StatusReport-Xaml.xslt"), aTitle);
                 case "XmlTree":
                     return (XElement.Parse(XmlDocumentXamlEngine.GetXElementXamlString(theDocumentData)), $"XML: {aTitle}");
                 case "XmlData":
@@ -150,7 +151,7 @@ namespace TorneNex.SymeLix
                                          new XAttribute("Message", anException.Message),
                                          new XAttribute("Method", anException.TargetSite == null ? "" : $"{anException.TargetSite.DeclaringType}.{anException.TargetSite.Name}"),
                                          (anException.StackTrace ?? "").Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Select(aLine => new XElement("Frame", aLine.Trim()))));
-            return (GetXamlXElement(aReport, "Exception-Xaml.xslt"), $"Fehler: {theException.Message}");
+            return (XamlEngine.GetXamlXElement(aReport, "Exception-Xaml.xslt"), $"Fehler: {theException.Message}");
         }
 
         #endregion Internal Methods ------------
@@ -189,13 +190,8 @@ namespace TorneNex.SymeLix
 
             XsltArgumentList anArguments = new XsltArgumentList();
             anArguments.AddParam("BaseUri", "", new Uri(Path.GetDirectoryName(Path.GetFullPath(theDocumentPath)) + Path.DirectorySeparatorChar).AbsoluteUri);
-            return (XElement.Parse(DocumentTransformer.GetXamlStringWriter(aDocument, "Xhtml-Xaml.xslt", anArguments).ToString()),
+            return (XamlEngine.GetXamlXElement(aDocument, "Xhtml-Xaml.xslt", anArguments),
                     aDocument.Descendants(XhtmlDocumentProvider.XhtmlNamespace + "title").First().Value.Trim());
-        }
-
-        private static XElement GetXamlXElement(XElement theData, string theStylesheetFileName)
-        {
-            return XElement.Parse(DocumentTransformer.GetXamlStringWriter(theData, theStylesheetFileName).ToString());
         }
 
         private static string[] SplitIdentifier(string theUniformDocumentIdentifier)

@@ -38,19 +38,10 @@ namespace TorneNex.SymeLix
         {
             XsltArgumentList anArguments = new XsltArgumentList();
             anArguments.AddParam("Page", "", thePage);
-            return XElement.Parse(DocumentTransformer.GetXamlStringWriter(theStudyScriptData, "StudyPresentation-Xaml.xslt", anArguments).ToString());
+            return GetXamlXElement(theStudyScriptData, "StudyPresentation-Xaml.xslt", anArguments);
         }
 
         #endregion Public Methods ----------------------
-
-        #region Private Methods --------------------
-
-        private static XElement GetXamlXElement(XElement theData, string theStylesheetFileName)
-        {
-            return XElement.Parse(DocumentTransformer.GetXamlStringWriter(theData, theStylesheetFileName).ToString());
-        }
-
-        #endregion Private Methods ------------------
 
     } // Class
 } // Namespace

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using System.Xml.Xsl;
 
 namespace TorneNex.SymeLix
 {
@@ -21,6 +22,14 @@ namespace TorneNex.SymeLix
         #endregion Constants ------------
 
         #region Internal Methods ---------------
+
+        /// <summary>
+        /// The data transformed by a stylesheet of Data\Xslt, as the XAML element it writes.
+        /// </summary>
+        internal static XElement GetXamlXElement(XElement theData, string theStylesheetFileName, XsltArgumentList theArguments = null)
+        {
+            return XElement.Parse(DocumentTransformer.GetXamlStringWriter(theData, theStylesheetFileName, theArguments).ToString());
+        }
 
         /// <summary>
         /// Puts each match into a Run of yellow background. The text of a Run becomes a Span of
