@@ -26,25 +26,75 @@ namespace TorneNex.SymeLix.Tests
                          myProvider.GetStudy("Schnittwunde in der Küche").Attribute("DataFilePath").Value);
             Assert.Null(myProvider.GetStudy("Sturz von der Leiter").Attribute("DataFilePath"));
             Assert.Contains("Straße", myProvider.LocationTitles.Select(aTitle => aTitle.Value));
+        }
 
-            string aDirectoryPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(aDirectoryPath);
-            string aDubletteFilePath = Path.Combine(aDirectoryPath, "Fallbeispiel--Sturz.xml");
-            string aBrokenFilePath = Path.Combine(aDirectoryPath, "Fallbeispiel--Kaputt.xml");
-            File.WriteAllText(aDubletteFilePath, "<Fallbeispiel Titel='Sturz von der Leiter' />");
-            File.WriteAllText(aBrokenFilePath, "<Fallbeispiel Titel=");
-            IList<Exception> anErrors = new List<Exception>();
+        /// <summary>
+        /// Writes study files into the folders the records read, reloads them as the window does
+        /// at its start and removes the files afterwards.
+        /// </summary>
+        private void WithStudyFiles(string theOrigin, (string Name, string Text)[] theFiles, Action<string[]> theCheck)
+        {
+            string[] aFilePaths = theFiles.Select(aFile => RootPath($"Data-{theOrigin}", "Fallbeispiele", aFile.Name)).ToArray();
+            try
+            {
+                for (int anIndex = 0; anIndex < theFiles.Length; anIndex++)
+                    File.WriteAllText(aFilePaths[anIndex], theFiles[anIndex].Text);
+                myProvider.ReloadData();
+                theCheck(aFilePaths);
+            }
+            finally
+            {
+                foreach (string aFilePath in aFilePaths)
+                    File.Delete(aFilePath);
+            }
+        }
 
-            myProvider.LoadStudyFileData(aDubletteFilePath, "File", null);
-            myProvider.LoadStudyFileData(aBrokenFilePath, "File", anErrors);
+        [Fact]
+        public void StudyFileWithBlankTitleIsListedAsError()
+        {
+            WithStudyFiles("User", new[] { ("Fallbeispiel--trainer--.xml", "<Fallbeispiel Titel=' ' />") }, aFilePaths =>
+            {
+                XElement anItem = StudyListProvider.TitleItems.Single(anItem2 => anItem2.Element("Error") != null);
+                Assert.Equal("Fallbeispiel--trainer--.xml", anItem.Element("Title").Value);
+                Assert.Equal(aFilePaths[0], anItem.Element("DataFilePath").Value);
+            });
+        }
 
-            Assert.Equal("ValleVan", myProvider.GetStudyOrigin("Sturz von der Leiter"));
-            Assert.Contains(StudyListProvider.TitleItems, anItem => anItem.Element("DisplayTitle").Value == "Sturz von der Leiter (Dublette)");
-            XElement aBroken = StudyListProvider.TitleItems.Single(anItem => anItem.Element("Error") != null);
-            Assert.Equal("Fallbeispiel--Kaputt.xml", aBroken.Element("Title").Value);
-            Assert.Equal(aBrokenFilePath, aBroken.Element("DataFilePath").Value);
-            Assert.Single(anErrors);
-            Assert.False(myProvider.IsStudyTitle("Fallbeispiel--Kaputt.xml"));
+        [Fact]
+        public void ErrorItemsHaveTheOriginError()
+        {
+            WithStudyFiles("User", new[] { ("Fallbeispiel--Kaputt.xml", "<Fallbeispiel Titel="), ("Fallbeispiel--Leer.xml", "<Fallbeispiel Titel='' />") }, aFilePaths =>
+            {
+                foreach (XElement anItem in StudyListProvider.TitleItems.Where(anItem2 => anItem2.Element("Error") != null))
+                {
+                    Assert.True(myProvider.IsStudyTitle(anItem.Element("Title").Value));
+                    Assert.Equal("Error", myProvider.GetStudyOrigin(anItem.Element("Title").Value));
+                }
+                myProvider.RemoveStudy("Fallbeispiel--Leer.xml");
+                Assert.Equal("Fallbeispiel--Kaputt.xml", StudyListProvider.TitleItems.Single(anItem => anItem.Element("Error") != null).Element("Title").Value);
+            });
+        }
+
+        [Fact]
+        public void TitleLookupsFindTheDublette()
+        {
+            WithStudyFiles("Pool", new[] { ("Fallbeispiel--Sturz.xml", "<Fallbeispiel Titel='Sturz von der Leiter' Notfallart='Kopfverletzung' />") }, aFilePaths =>
+            {
+                XElement anItem = StudyListProvider.TitleItems.Single(anItem2 => anItem2.Element("DisplayTitle").Value == "Sturz von der Leiter (Dublette)");
+                Assert.Equal("Dublette", myProvider.GetStudyOrigin(anItem.Element("Title").Value));
+
+                XElement aStudy = new XElement(myProvider.GetStudy(anItem.Element("Title").Value));
+                myProvider.RemoveStudy(aStudy.Attribute("Titel").Value);
+                myProvider.AddStudy(aStudy.Attribute("DataFilePath").Value, "Pool", null);
+                Assert.Equal(new[] { "Sturz von der Leiter", "Sturz von der Leiter (Dublette)" },
+                             StudyListProvider.TitleItems.Where(anItem2 => anItem2.Element("Title").Value == "Sturz von der Leiter").Select(anItem2 => anItem2.Element("DisplayTitle").Value));
+                Assert.Equal(aFilePaths[0], myProvider.GetStudy("Sturz von der Leiter").Attribute("DataFilePath").Value);
+
+                XElement anEdit = new XElement("Fallbeispiel", new XAttribute("Titel", "Sturz von der Leiter"));
+                myProvider.RemoveStudy("Sturz von der Leiter");
+                myProvider.AddStudy(anEdit, "Editor");
+                Assert.Same(anEdit, myProvider.GetStudy("Sturz von der Leiter"));
+            });
         }
 
         [Fact]

@@ -116,8 +116,8 @@ namespace TorneNex.SymeLix
             try
             {
                 aStudy = XElement.Load(theFilePath);
-                if (aStudy.Name != "Fallbeispiel" || aStudy.Attribute("Titel") == null)
-                    throw new FormatException("Root element 'Fallbeispiel' with attribute 'Titel' expected.");
+                if (aStudy.Name != "Fallbeispiel" || string.IsNullOrWhiteSpace((string)aStudy.Attribute("Titel")))
+                    throw new FormatException("Root element 'Fallbeispiel' with a non-empty attribute 'Titel' expected.");
             }
             catch (Exception e)
             {
@@ -155,27 +155,28 @@ namespace TorneNex.SymeLix
 
         public void RemoveStudy(string theTitle)
         {
-            MedicalRecord aRecord = GetRecord(myStudys, theTitle);
+            MedicalRecord aRecord = GetRecord(StudyRecords, theTitle);
             if (aRecord == null)
                 return;
             myStudys.Remove(aRecord);
+            myErrors.Remove(aRecord);
             if (aRecord.Data.Element("Notfallart") != null)
                 myEmergencys.Remove(myEmergencys.FirstOrDefault(anEmergency => anEmergency.Data == aRecord.Data.Element("Notfallart")));
         }
 
         public XElement GetStudy(string theTitle)
         {
-            return GetRequiredRecord(myStudys, theTitle, "Study").Data;
+            return GetRequiredRecord(StudyRecords, theTitle, "Study").Data;
         }
 
         public bool IsStudyTitle(string theTitle)
         {
-            return GetRecord(myStudys, theTitle) != null;
+            return GetRecord(StudyRecords, theTitle) != null;
         }
 
         public string GetStudyOrigin(string theTitle)
         {
-            return GetRequiredRecord(myStudys, theTitle, "Study").Origin;
+            return GetRequiredRecord(StudyRecords, theTitle, "Study").Origin;
         }
 
         public bool IsCombined(string theTitle)
@@ -246,12 +247,16 @@ namespace TorneNex.SymeLix
 
         #region Private Methods --------------
 
-        private static MedicalRecord GetRecord(List<MedicalRecord> theRecords, string theTitle)
+        /// <summary>
+        /// The record added last for that title, so that a Dublette or an edit is found before the
+        /// record it doubles.
+        /// </summary>
+        private static MedicalRecord GetRecord(IEnumerable<MedicalRecord> theRecords, string theTitle)
         {
-            return theRecords.FirstOrDefault(aRecord => aRecord.Data.Attribute("Titel").Value == theTitle);
+            return theRecords.LastOrDefault(aRecord => aRecord.Data.Attribute("Titel").Value == theTitle);
         }
 
-        private static MedicalRecord GetRequiredRecord(List<MedicalRecord> theRecords, string theTitle, string theScope)
+        private static MedicalRecord GetRequiredRecord(IEnumerable<MedicalRecord> theRecords, string theTitle, string theScope)
         {
             MedicalRecord aRecord = GetRecord(theRecords, theTitle);
             if (aRecord == null)
