@@ -123,6 +123,8 @@ namespace TorneNex.SymeLix.Tests
             File.WriteAllText(aBrokenFilePath, "<Fallsammlung");
             TrainingsProvider.Instance.LoadTrainingFileData(aBrokenFilePath);
             Assert.NotNull(TrainingsListProvider.TitleItems.Single(anItem => anItem.Element("DataFileName").Value == "Fallsammlung--Kaputt.xml").Element("Error"));
+            File.Delete(aBrokenFilePath);
+            Assert.DoesNotContain(TrainingsListProvider.TitleItems, anItem => anItem.Element("DataFileName").Value == "Fallsammlung--Kaputt.xml");
 
             string aUsedDirectoryPath = RootPath("Data-Archive", "Trainings", "Erste-Hilfe-Grundkurs");
             TrainingsArchiveListProvider anArchive = new TrainingsArchiveListProvider();
@@ -133,12 +135,16 @@ namespace TorneNex.SymeLix.Tests
             try
             {
                 Directory.CreateDirectory(aUsedDirectoryPath);
-                File.Copy(RootPath("Archive", "Trainings", "Erste-Hilfe-Grundkurs", "Fallsammlung--Buero.xml"), Path.Combine(aUsedDirectoryPath, "Fallsammlung--Buero.xml"));
+                foreach (XElement aFile in aPoolSet.Elements("File"))
+                    File.Copy(RootPath("Archive", "Trainings", "Erste-Hilfe-Grundkurs", aFile.Attribute("Name").Value), Path.Combine(aUsedDirectoryPath, aFile.Attribute("Name").Value));
                 TrainingsProvider.Instance.ReloadArchiveData();
 
                 Assert.Empty(anArchive.PoolItems);
                 Assert.Equal("Erste-Hilfe-Grundkurs", anArchive.UsedItems.Single().Attribute("Name").Value);
-                Assert.Contains(TrainingsListProvider.TitleItems, anItem => anItem.Element("Title").Value == "Notfälle im Büro");
+                Training anArchiveTraining = new Training(TrainingsListProvider.TitleItems.Single(anItem => anItem.Element("Title").Value == "Notfälle im Büro").Element("DataFilePath").Value);
+                Assert.Equal("Scene", new TrainingSequenceListProvider(anArchiveTraining).TitleItems.Single().Attribute("Type").Value);
+                Assert.Contains("Drehbuch: Nasenbluten im Büro", Text(MedicalTrainingRecordXamlEngine.GetTrainingScriptsXamlXElement(anArchiveTraining, "Sanitätshelfer")));
+                Assert.Equal("Archive", MedicalRecordProvider.Instance.GetStudyOrigin("Nasenbluten im Büro"));
             }
             finally
             {

@@ -71,9 +71,19 @@ namespace TorneNex.SymeLix
         /// </summary>
         public void LoadData()
         {
-            if (myLocations.HasElements || myStudys.Count > 0)
+            if (IsLoaded)
                 return;
             ReloadData();
+        }
+
+        /// <summary>
+        /// Adds the study files below Data-Archive that the records do not hold yet, such as those
+        /// of a set just moved there; records not loaded yet get them with the rest from LoadData.
+        /// </summary>
+        public void LoadArchiveData()
+        {
+            if (IsLoaded)
+                LoadStudyFilesData("Archive");
         }
 
         public void ReloadData()
@@ -92,13 +102,7 @@ namespace TorneNex.SymeLix
                     AddStudy(aStudy, "ValleVan");
 
                 foreach (string anOrigin in new[] { "Archive", "Pool", "User" })
-                {
-                    string aDirectoryPath = Path.Combine(PathProvider.Instance.ApplicationRootDirectoryPath, $"Data-{anOrigin}");
-                    if (!Directory.Exists(aDirectoryPath))
-                        continue;
-                    foreach (string aFilePath in Directory.GetFiles(aDirectoryPath, "Fallbeispiel--*.xml", SearchOption.AllDirectories).OrderBy(aFilePath => aFilePath))
-                        LoadStudyFileData(aFilePath, anOrigin, null);
-                }
+                    LoadStudyFilesData(anOrigin);
             }
             catch (Exception e)
             {
@@ -246,6 +250,24 @@ namespace TorneNex.SymeLix
         #endregion Public Methods ------------
 
         #region Private Methods --------------
+
+        private bool IsLoaded
+        {
+            get { return myLocations.HasElements || myStudys.Count > 0; }
+        }
+
+        /// <summary>
+        /// Loads the study files below Data-&lt;theOrigin&gt; that the records do not hold yet.
+        /// </summary>
+        private void LoadStudyFilesData(string theOrigin)
+        {
+            string aDirectoryPath = Path.Combine(PathProvider.Instance.ApplicationRootDirectoryPath, $"Data-{theOrigin}");
+            if (!Directory.Exists(aDirectoryPath))
+                return;
+            foreach (string aFilePath in Directory.GetFiles(aDirectoryPath, "Fallbeispiel--*.xml", SearchOption.AllDirectories).OrderBy(aFilePath => aFilePath))
+                if (!StudyRecords.Any(aRecord => (string)aRecord.Data.Attribute("DataFilePath") == aFilePath))
+                    LoadStudyFileData(aFilePath, theOrigin, null);
+        }
 
         /// <summary>
         /// The record added last for that title, so that a Dublette or an edit is found before the

@@ -60,7 +60,7 @@ namespace TorneNex.SymeLix
 
         internal IEnumerable<string> FilePaths
         {
-            get { return myUserFilePaths.Concat(myPoolFilePaths).Concat(myArchiveFilePaths).Concat(myLoadedFilePaths).Distinct().ToList(); }
+            get { return myUserFilePaths.Concat(myPoolFilePaths).Concat(myArchiveFilePaths).Concat(myLoadedFilePaths.Where(File.Exists)).Distinct().ToList(); }
         }
 
         #endregion Properties ----------------
@@ -93,6 +93,7 @@ namespace TorneNex.SymeLix
         public void ReloadArchiveData()
         {
             myArchiveFilePaths = GetFilePaths("Archive", SearchOption.AllDirectories);
+            MedicalRecordProvider.Instance.LoadArchiveData();
         }
 
         #endregion Public Methods ------------
