@@ -162,5 +162,14 @@ namespace TorneNex.SymeLix.Tests
             Assert.Equal("Red", (string)aXaml.Descendants(Xaml + "Span").Single().Attribute("Foreground"));
             Assert.Same(aXaml, XamlEngine.HighlightFindPattern(aXaml, null));
         }
+
+        [Fact]
+        public void UnparsableFindPatternHighlightsNothing()
+        {
+            XElement anExceptionXaml = myDocumentServer.GetDocumentXaml("Exception", new GarralioToolException("Query 'Puls(' failed.")).Xaml;
+            string anExpected = anExceptionXaml.ToString();
+
+            Assert.Equal(anExpected, XamlEngine.HighlightFindPattern(anExceptionXaml, "Puls(").ToString());
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -40,7 +41,16 @@ namespace TorneNex.SymeLix
             if (string.IsNullOrEmpty(theFindPattern))
                 return theXaml;
 
-            Regex aFindPattern = new Regex(theFindPattern, RegexOptions.IgnoreCase);
+            Regex aFindPattern;
+            try
+            {
+                aFindPattern = new Regex(theFindPattern, RegexOptions.IgnoreCase);
+            }
+            catch (ArgumentException)
+            {
+                // A find pattern that does not parse highlights nothing.
+                return theXaml;
+            }
             foreach (XText aText in theXaml.DescendantNodes().OfType<XText>().Where(aNode => InlineTextParents.Contains(aNode.Parent.Name.LocalName)).ToList())
             {
                 XNamespace aXaml = aText.Parent.Name.Namespace;

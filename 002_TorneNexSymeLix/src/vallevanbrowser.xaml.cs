@@ -257,6 +257,7 @@ namespace TorneNex.SymeLix
         private void myViewHomeButton_Click(object theSender, RoutedEventArgs e)
         {
             ValleVanDocument theDocument = myDocumentServer.GetDocument(@"XhtmlFilePath::Data\Documents\Text\Start.xhtml", null);
+            theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
 
             myDocumentList.Add(theDocument);
 
