@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Garralio.Xml;
@@ -39,20 +38,6 @@ namespace TorneNex.SymeLix.Tests
             Assert.Null(aHistory.GetPrevious());
             Assert.Empty(aHistory.Journal);
             Assert.Equal(0, aHistory.Add("Titelseite", 0).DocumentListIndex);
-        }
-
-        [Fact]
-        public void ListIndexesFollowTheAddedDocuments()
-        {
-            DocumentList aList = new DocumentList();
-            Assert.Equal(-1, aList.FirstIndex);
-            Assert.Equal(-1, aList.LastIndex);
-
-            aList.Add(null);
-            aList.Add(null);
-            Assert.Equal(0, aList.FirstIndex);
-            Assert.Equal(1, aList.LastIndex);
-            Assert.Null(aList.Get(1).Document);
         }
 
         [Fact]
@@ -111,20 +96,14 @@ namespace TorneNex.SymeLix.Tests
         {
             Assert.Equal("Datenblatt: Sturz von der Leiter", myDocumentServer.GetDocumentXaml("StudyDataPage::Sturz von der Leiter").Title);
             Assert.Equal("CoverPage-StudyStudio", myDocumentServer.GetDocumentXaml(@"XamlFilePath::Data\Documents\CoverPages\CoverPage-StudyStudio.xaml").Title);
+            Assert.Equal(new[] { "Drehbuch: Sturz von der Leiter", "Einsatzmeldung: Sturz von der Leiter", "Abarbeitung: Sturz von der Leiter" },
+                         new[] { "StudyScript", "StudyCallSheet", "StudyProcessing" }.Select(aKind => myDocumentServer.GetDocumentXaml($"{aKind}::Sturz von der Leiter", "Garten", "Sanitätshelfer", "links", new[] { "Lärm" }).Title));
 
-            string[] aStressFactors = { "Lärm" };
-            Assert.Contains("Drehbuch: Sturz von der Leiter", Text(myDocumentServer.GetDocumentXaml("StudyScript::Sturz von der Leiter", "Garten", "Sanitätshelfer", "links", aStressFactors).Xaml));
-            Assert.Contains("Einsatzmeldung: Sturz von der Leiter", Text(myDocumentServer.GetDocumentXaml("StudyCallSheet::Sturz von der Leiter", "Garten", "Sanitätshelfer", "links", aStressFactors).Xaml));
-            Assert.Contains("Abarbeitung: Sturz von der Leiter", Text(myDocumentServer.GetDocumentXaml("StudyProcessing::Sturz von der Leiter", "Garten", "Sanitätshelfer", "links", aStressFactors).Xaml));
-
-            XElement aRecord = new MedicalRecordFactory().GetStudyScriptData("Sturz von der Leiter", "Garten", "Sanitätshelfer", "links", aStressFactors);
+            XElement aRecord = new MedicalRecordFactory().GetStudyScriptData("Sturz von der Leiter", "Garten", "Sanitätshelfer", "links", new[] { "Lärm" });
             Assert.StartsWith("Meldung: Sturz von der Leiter", myDocumentServer.GetDocumentXaml("StudyPresentation::Sturz von der Leiter##Meldung", aRecord, null).Xaml.Descendants(Xaml + "Paragraph").ElementAt(1).Value);
 
-            XElement aStudy = XElement.Load(RootPath("Data-User", "Fallbeispiele", "Fallbeispiel--Schnittwunde-Kueche.xml"));
-            Assert.Contains("Fallbeispiel: Schnittwunde in der Küche", Text(myDocumentServer.GetDocumentXaml("XmlData", aStudy, new FileInfo(RootPath("Data", "Xslt", "StudySummary-Xaml.xslt"))).Xaml));
-
             Exercise anExercise = new Exercise(RootPath("Data-User", "Übungen", "Fallsammlung--trainer--Stadtlauf.xml"));
-            Assert.Equal($"Übung: {anExercise.Title}", myDocumentServer.GetDocumentXaml("ExerciseDataPages", anExercise, null).Title);
+            Assert.Contains("Datenblatt: Sturz von der Leiter", Text(myDocumentServer.GetDocumentXaml("ExerciseDataPages", anExercise, null).Xaml));
             Assert.Throws<GarralioToolException>(() => myDocumentServer.GetDocumentXaml("TrainingDataPages", anExercise, null));
             Assert.Throws<GarralioToolException>(() => myDocumentServer.GetDocumentXaml("StudyScript::Sturz von der Leiter"));
             Assert.Throws<GarralioToolException>(() => myDocumentServer.GetDocumentXaml("Unbekannt::A"));

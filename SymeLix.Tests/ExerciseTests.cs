@@ -79,18 +79,13 @@ namespace TorneNex.SymeLix.Tests
         [Fact]
         public void ProvidersListExercises()
         {
-            XElement aUserItem = ExercisesListProvider.UserTitleItems.Single();
-            Assert.Equal("Sanitätsdienst beim Stadtlauf", aUserItem.Element("Title").Value);
-            Assert.Equal("E1", aUserItem.Element("LocationScene").Attribute("Id").Value);
+            Assert.Equal("E1", ExercisesListProvider.UserTitleItems.Single().Element("LocationScene").Attribute("Id").Value);
             Assert.Contains(ExercisesListProvider.TitleItems, anItem => anItem.Element("Title").Value == "Notfälle im Garten" && anItem.Element("LocationScene") == null);
-            Assert.Equal(RootPath("Data-User", "Übungen"), ExercisesProvider.Instance.UserExercisesDataRootDirectoryPath);
-            Assert.Equal(new[] { "1. Unterzuckerung beim Sport", "2. Sturz von der Leiter" },
-                         new ExerciseSequenceListProvider(UserExercise()).TitleItems.Select(anItem => anItem.Element("Title").Value));
             Assert.Equal("Sanitaetsdienst-Stadtlauf", new ExercisesArchiveListProvider().PoolItems.Single().Attribute("Name").Value);
 
-            string aSummary = DocumentTransformer.GetXamlStringWriter(XElement.Load(RootPath("Archive", "Übungen", "Sanitaetsdienst-Stadtlauf", "Fallsammlung--Stadtfest.xml")),
-                                                                      new FileInfo(RootPath("Data", "Xslt", "ExerciseSummary-Xaml.xslt"))).ToString();
-            Assert.Contains("Festplatz mit Bühne und Imbissständen.", aSummary);
+            XElement aSummary = new DocumentServer().GetDocumentXaml("XmlData", XElement.Load(RootPath("Archive", "Übungen", "Sanitaetsdienst-Stadtlauf", "Fallsammlung--Stadtfest.xml")),
+                                                                     new FileInfo(RootPath("Data", "Xslt", "ExerciseSummary-Xaml.xslt"))).Xaml;
+            Assert.Contains("Festplatz mit Bühne und Imbissständen.", Text(aSummary));
         }
     }
 }

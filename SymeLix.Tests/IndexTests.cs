@@ -26,7 +26,7 @@ namespace TorneNex.SymeLix.Tests
             Assert.Equal("StudyDataPage::Sturz von der Leiter", aTransformers["Fallbeispiele"].Single(aTopic => aTopic.Attribute("Title").Value == "Sturz von der Leiter").Attribute("UniformDocumentIdentifier").Value);
             Assert.Equal(new[] { "Oberkörperhochlagerung", "Stabile Seitenlage" }, aTransformers["Lagerungen"].Select(aTopic => aTopic.Attribute("Title").Value));
             Assert.Null(aTransformers["San-Ausbildung"].Last().Attribute("UniformDocumentIdentifier"));
-            Assert.Equal(@"XhtmlFilePath::Data\EquipmentLists\Sanitaetsrucksack.xhtml", aTransformers["Ausrüstung"].Single().Attribute("UniformDocumentIdentifier").Value);
+            Assert.Equal("Verbandkasten", new DocumentServer().GetDocumentXaml(aTransformers["Ausrüstung"].Single().Attribute("UniformDocumentIdentifier").Value).Title);
 
             Assert.Throws<ArgumentOutOfRangeException>(() => IndexGenerator.GetTopics(new XElement("IndexGenerator", new XAttribute("Transformer", "Unknown"))));
             Assert.Throws<ArgumentOutOfRangeException>(() => IndexGenerator.GetTopics(XElement.Parse("<IndexGenerator Transformer='SupplementProvider'><Titles>Unknown</Titles></IndexGenerator>")));
@@ -47,6 +47,7 @@ namespace TorneNex.SymeLix.Tests
             XmlElement aReleased = (XmlElement) aChapter.SelectSingleNode("Section[@DisplayTitle='Wundversorgung']/Topic");
             Assert.Equal("White", aReleased.GetAttribute("DisplayBackground"));
             Assert.EndsWith("IllustrationStatus-None-01x11.png", aReleased.GetAttribute("IllustrationStatusImageFilePath"));
+            Assert.Equal("UAI-T-01", aReleased.GetAttribute("UniformArtefactIdentifier"));
             XmlElement anInWork = (XmlElement) aChapter.SelectSingleNode("Section[@DisplayTitle='Lagerung']/Topic");
             Assert.Equal("Tomato", anInWork.GetAttribute("DisplayBackground"));
             Assert.EndsWith("IllustrationStatus-NotAllStepImages-16x11.png", anInWork.GetAttribute("IllustrationStatusImageFilePath"));

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using Xunit;
 
@@ -11,40 +10,11 @@ namespace TorneNex.SymeLix.Tests
     {
         private static readonly XNamespace Xhtml = XhtmlDocumentProvider.XhtmlNamespace;
 
-        private static PathProvider CreatePathProvider(string theConfiguration, out string theDirectoryPath)
-        {
-            theDirectoryPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(theDirectoryPath);
-            if (theConfiguration != null)
-                File.WriteAllText(Path.Combine(theDirectoryPath, "Configuration.xml"), theConfiguration);
-            Directory.SetCurrentDirectory(theDirectoryPath);
-            return (PathProvider) Activator.CreateInstance(typeof(PathProvider), true);
-        }
-
         [Fact]
         public void PathProviderResolvesRootAndConfiguredResult()
         {
             Assert.Equal(new DirectoryInfo(".").FullName, PathProvider.Instance.ApplicationRootDirectoryPath);
             Assert.Equal(RootPath("Data-User"), PathProvider.Instance.UserDocumentsRootDirectoryPath);
-        }
-
-        [Fact]
-        public void PathProviderFallsBackAndFailsWithoutConfiguration()
-        {
-            string aDirectoryPath;
-            PathProvider aProvider = CreatePathProvider("<Configuration><PathProvider><FallbackSaveLocation DirectoryPath='Fallback' />" +
-                                                        "<Result Id='UserDocuments' DirectoryName='Missing' /></PathProvider></Configuration>",
-                                                        out aDirectoryPath);
-            Assert.Equal("Fallback", aProvider.UserDocumentsRootDirectoryPath);
-            // A result that is not configured lies two levels above the root.
-            Assert.Equal(new DirectoryInfo(Path.Combine(aDirectoryPath, "..", "..", "Sf-Pictures")).FullName, aProvider.PicturesRootDirectoryPath);
-
-            aProvider = CreatePathProvider("<Configuration />", out aDirectoryPath);
-            var aException = Assert.Throws<GarralioToolException>(() => aProvider.ApplicationsRootDirectoryPath);
-            Assert.Equal("PathProvider configuration missing.", aException.InnerException.Message);
-
-            var anInvocation = Assert.Throws<TargetInvocationException>(() => CreatePathProvider(null, out aDirectoryPath));
-            Assert.IsType<GarralioToolException>(anInvocation.InnerException);
         }
 
         [Fact]

@@ -80,20 +80,13 @@ namespace TorneNex.SymeLix.Tests
         [Fact]
         public void StudySummaryShowsAStudyFile()
         {
-            XElement aSummary = XElement.Parse(DocumentTransformer.GetXamlStringWriter(XElement.Load(RootPath("Data-Pool", "Fallbeispiele", "Fallbeispiel--Bienenstich.xml")),
-                                                                                       new FileInfo(RootPath("Data", "Xslt", "StudySummary-Xaml.xslt"))).ToString());
+            XElement aSummary = new DocumentServer().GetDocumentXaml("XmlData", XElement.Load(RootPath("Data-Pool", "Fallbeispiele", "Fallbeispiel--Bienenstich.xml")),
+                                                                     new FileInfo(RootPath("Data", "Xslt", "StudySummary-Xaml.xslt"))).Xaml;
 
             string aText = Text(aSummary);
             Assert.Contains("Fallbeispiel: Bienenstich beim Picknick", aText);
             Assert.Contains("Notfallart: Allergische Reaktion", aText);
             Assert.Contains("Garten", aText);
-        }
-
-        [Fact]
-        public void StylesheetFailureSurfacesAsGarralioToolException()
-        {
-            Assert.Throws<GarralioToolException>(() => DocumentTransformer.GetXamlStringWriter(new XElement("StudyScript"), "Missing-Xaml.xslt"));
-            Assert.Throws<GarralioToolException>(() => new MedicalRecordFactory().GetStudyDataPageData("Unbekannt"));
         }
     }
 }

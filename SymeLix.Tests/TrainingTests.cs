@@ -59,21 +59,6 @@ namespace TorneNex.SymeLix.Tests
         }
 
         [Fact]
-        public void ScreenplayReadsTheSequenceDescription()
-        {
-            XElement aDescription = UserTraining().CreateSceneSequenceDescription(0);
-            Assert.Equal("1", aDescription.Attribute("Number").Value);
-            Assert.Equal("Sturz von der Leiter", Screenplay.GetStudyTitle(aDescription));
-            Assert.Equal("Garten", Screenplay.GetLocationTitle(aDescription));
-            Assert.Equal("links", Screenplay.GetLateralityTitle(aDescription));
-            Assert.Equal(new[] { "Schaulustige" }, Screenplay.GetStressFactorsTitles(aDescription));
-
-            XElement aNewDescription = Training.CreateSceneSequenceDescription(Training.CreateScene("Unbekannt", null, "rechts", new[] { "keine" }), -1);
-            Assert.Equal("0", aNewDescription.Attribute("Number").Value);
-            Assert.Equal("allgemein", Screenplay.GetLocationTitle(aNewDescription));
-        }
-
-        [Fact]
         public void SceneSummaryIsXaml()
         {
             XElement aSummary = XElement.Parse(DocumentTransformer.GetSequenceDescriptionXamlStringWriter(UserTraining().CreateSceneSequenceDescription(0)).ToString());

@@ -8,10 +8,7 @@ namespace TorneNex.SymeLix
     /// </summary>
     public class DocumentListEntry
     {
-        /// <summary>
-        /// Typed object, so that the list loads also where WPF does not run.
-        /// </summary>
-        private object myDocumentViewer = null;
+        private FlowDocumentScrollViewer myDocumentViewer = null;
 
         public DocumentListEntry(ValleVanDocument theDocument)
         {
@@ -26,7 +23,7 @@ namespace TorneNex.SymeLix
             {
                 if (myDocumentViewer == null)
                     myDocumentViewer = new FlowDocumentScrollViewer() { Document = Document.Content };
-                return (FlowDocumentScrollViewer)myDocumentViewer;
+                return myDocumentViewer;
             }
         }
 

@@ -31,11 +31,6 @@ namespace TorneNex.SymeLix
             return CreateDocument(theUniformDocumentIdentifier, () => GetDocumentXaml(theUniformDocumentIdentifier, theTraining, theQualificationTitle), theFindPattern);
         }
 
-        public ValleVanDocument GetDocument(string theUniformDocumentIdentifier, Exercise theExercise, string theQualificationTitle, string theFindPattern)
-        {
-            return CreateDocument(theUniformDocumentIdentifier, () => GetDocumentXaml(theUniformDocumentIdentifier, theExercise, theQualificationTitle), theFindPattern);
-        }
-
         public ValleVanDocument GetDocument(string theUniformDocumentIdentifier, XElement theDocumentData, string theFindPattern)
         {
             return GetDocument(theUniformDocumentIdentifier, theDocumentData, null, theFindPattern);
@@ -201,7 +196,7 @@ namespace TorneNex.SymeLix
 
         private static GarralioToolException UnknownIdentifier(string theUniformDocumentIdentifier)
         {
-            return new GarralioToolException($"Uniform Document Identifier '{theUniformDocumentIdentifier}' is unknown.");
+            return new GarralioToolException($"Resolve unknown Uniform Document Identifier '{theUniformDocumentIdentifier}' failed.");
         }
 
         #endregion Private Methods ------------

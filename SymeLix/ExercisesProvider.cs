@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.Xml.Linq;
-
 namespace TorneNex.SymeLix
 {
     /// <summary>
@@ -48,34 +45,5 @@ namespace TorneNex.SymeLix
 
         #endregion Properties and Methods ----
 
-    } // Class
-
-    public class ExercisesListProvider
-    {
-        public static List<XElement> TitleItems
-        {
-            get { return TrainingsListProvider.GetTitleItems(ExercisesProvider.Instance.FilePaths, aFilePath => new Exercise(aFilePath)); }
-        }
-
-        public static List<XElement> UserTitleItems
-        {
-            get { return TrainingsListProvider.GetTitleItems(ExercisesProvider.Instance.UserFilePaths, aFilePath => new Exercise(aFilePath)); }
-        }
-    } // Class
-
-    public class ExerciseSequenceListProvider : TrainingSequenceListProvider
-    {
-        public ExerciseSequenceListProvider(Exercise theExercise)
-            : base(theExercise)
-        {
-        }
-    } // Class
-
-    public class ExercisesArchiveListProvider : TrainingsArchiveListProvider
-    {
-        public ExercisesArchiveListProvider()
-            : base("Übungen")
-        {
-        }
     } // Class
 } // Namespace

@@ -41,7 +41,7 @@ namespace TorneNex.SymeLix
                 {
                     aProcess.WaitForExit();
                     if (aProcess.ExitCode != 0)
-                        throw new GarralioToolException($"GhostXPS ended with exit code {aProcess.ExitCode}.");
+                        throw new GarralioToolException($"Run GhostXPS (exit code {aProcess.ExitCode}) failed.");
                 }
             }
             catch (Exception e)

@@ -32,7 +32,7 @@ namespace TorneNex.SymeLix
             }
             catch (Exception e)
             {
-                throw new GarralioToolException($"Query studies with pattern '{theQueryPattern}' failed; the search data are made by 'Suchdaten erzeugen'.", e);
+                throw new GarralioToolException($"Query studies with pattern '{theQueryPattern}' failed.", e);
             }
         }
 

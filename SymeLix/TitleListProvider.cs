@@ -32,20 +32,4 @@ namespace TorneNex.SymeLix
                                             .ToList();
         }
     } // Class
-
-    public class QualificationListProvider
-    {
-        public static List<XElement> TitleItems
-        {
-            get { return TitleListProvider.GetTitleItems("Qualifications.xml", "Qualification"); }
-        }
-    } // Class
-
-    public class LateralityListProvider
-    {
-        public static List<XElement> TitleItems
-        {
-            get { return TitleListProvider.GetTitleItems("Lateralities.xml", "Laterality"); }
-        }
-    } // Class
 } // Namespace

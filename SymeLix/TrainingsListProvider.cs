@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Xml.Linq;
 
 namespace TorneNex.SymeLix
@@ -52,79 +51,6 @@ namespace TorneNex.SymeLix
                 aTitleItems.Add(aTitleItem);
             }
             return aTitleItems;
-        }
-    } // Class
-
-    public class TrainingSequenceListProvider
-    {
-        private readonly Training myTraining;
-
-        public TrainingSequenceListProvider(Training theTraining)
-        {
-            myTraining = theTraining;
-        }
-
-        /// <summary>
-        /// One item a sequence; Type "Error" for one whose study the records do not hold.
-        /// </summary>
-        public List<XElement> TitleItems
-        {
-            get
-            {
-                return myTraining.Sequences
-                                 .Select((aSequence, anIndex) => new XElement("Sequence",
-                                                                              new XAttribute("Type", Training.IsSequenceApplicable(aSequence) ? aSequence.Name.LocalName : "Error"),
-                                                                              new XElement("Title", $"{anIndex + 1}. {(string) aSequence.Element("StoryBook")}")))
-                                 .ToList();
-            }
-        }
-    } // Class
-
-    /// <summary>
-    /// The sets of Archive\Trainings: PoolItems are those not yet in Data-Archive\Trainings,
-    /// UsedItems those in it; each with the files the window copies.
-    /// </summary>
-    public class TrainingsArchiveListProvider
-    {
-        private readonly string myFolderName;
-
-        public TrainingsArchiveListProvider()
-            : this("Trainings")
-        {
-        }
-
-        protected TrainingsArchiveListProvider(string theFolderName)
-        {
-            myFolderName = theFolderName;
-        }
-
-        public IEnumerable<XElement> PoolItems
-        {
-            get
-            {
-                List<string> aUsedNames = UsedItems.Select(anItem => anItem.Attribute("Name").Value).ToList();
-                return GetItems("Archive").Where(anItem => !aUsedNames.Contains(anItem.Attribute("Name").Value)).ToList();
-            }
-        }
-
-        public IEnumerable<XElement> UsedItems
-        {
-            get { return GetItems("Data-Archive"); }
-        }
-
-        private List<XElement> GetItems(string theRootName)
-        {
-            string aDirectoryPath = Path.Combine(PathProvider.Instance.ApplicationRootDirectoryPath, theRootName, myFolderName);
-            if (!Directory.Exists(aDirectoryPath))
-                return new List<XElement>();
-            return Directory.GetDirectories(aDirectoryPath)
-                            .OrderBy(aSetPath => aSetPath)
-                            .Select(aSetPath => new XElement("Set",
-                                                             new XAttribute("Name", Path.GetFileName(aSetPath)),
-                                                             Directory.GetFiles(aSetPath, "*--*.*", SearchOption.TopDirectoryOnly)
-                                                                      .OrderBy(aFilePath => aFilePath)
-                                                                      .Select(aFilePath => new XElement("File", new XAttribute("Name", Path.GetFileName(aFilePath))))))
-                            .ToList();
         }
     } // Class
 } // Namespace
