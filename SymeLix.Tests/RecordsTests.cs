@@ -30,7 +30,7 @@ namespace TorneNex.SymeLix.Tests
 
         /// <summary>
         /// Writes study files into the folders the records read, reloads them as the window does
-        /// at its start and removes the files afterwards.
+        /// at its start, and removes the files and reloads afterwards.
         /// </summary>
         private void WithStudyFiles(string theOrigin, (string Name, string Text)[] theFiles, Action<string[]> theCheck)
         {
@@ -46,6 +46,7 @@ namespace TorneNex.SymeLix.Tests
             {
                 foreach (string aFilePath in aFilePaths)
                     File.Delete(aFilePath);
+                myProvider.ReloadData();
             }
         }
 
@@ -54,7 +55,7 @@ namespace TorneNex.SymeLix.Tests
         {
             WithStudyFiles("User", new[] { ("Fallbeispiel--trainer--.xml", "<Fallbeispiel Titel=' ' />") }, aFilePaths =>
             {
-                XElement anItem = StudyListProvider.TitleItems.Single(anItem2 => anItem2.Element("Error") != null);
+                XElement anItem = StudyListProvider.TitleItems.Single(aCandidate => aCandidate.Element("Error") != null);
                 Assert.Equal("Fallbeispiel--trainer--.xml", anItem.Element("Title").Value);
                 Assert.Equal(aFilePaths[0], anItem.Element("DataFilePath").Value);
             });
@@ -65,7 +66,7 @@ namespace TorneNex.SymeLix.Tests
         {
             WithStudyFiles("User", new[] { ("Fallbeispiel--Kaputt.xml", "<Fallbeispiel Titel="), ("Fallbeispiel--Leer.xml", "<Fallbeispiel Titel='' />") }, aFilePaths =>
             {
-                foreach (XElement anItem in StudyListProvider.TitleItems.Where(anItem2 => anItem2.Element("Error") != null))
+                foreach (XElement anItem in StudyListProvider.TitleItems.Where(aCandidate => aCandidate.Element("Error") != null))
                 {
                     Assert.True(myProvider.IsStudyTitle(anItem.Element("Title").Value));
                     Assert.Equal("Error", myProvider.GetStudyOrigin(anItem.Element("Title").Value));
@@ -80,14 +81,14 @@ namespace TorneNex.SymeLix.Tests
         {
             WithStudyFiles("Pool", new[] { ("Fallbeispiel--Sturz.xml", "<Fallbeispiel Titel='Sturz von der Leiter' Notfallart='Kopfverletzung' />") }, aFilePaths =>
             {
-                XElement anItem = StudyListProvider.TitleItems.Single(anItem2 => anItem2.Element("DisplayTitle").Value == "Sturz von der Leiter (Dublette)");
+                XElement anItem = StudyListProvider.TitleItems.Single(aCandidate => aCandidate.Element("DisplayTitle").Value == "Sturz von der Leiter (Dublette)");
                 Assert.Equal("Dublette", myProvider.GetStudyOrigin(anItem.Element("Title").Value));
 
                 XElement aStudy = new XElement(myProvider.GetStudy(anItem.Element("Title").Value));
                 myProvider.RemoveStudy(aStudy.Attribute("Titel").Value);
                 myProvider.AddStudy(aStudy.Attribute("DataFilePath").Value, "Pool", null);
                 Assert.Equal(new[] { "Sturz von der Leiter", "Sturz von der Leiter (Dublette)" },
-                             StudyListProvider.TitleItems.Where(anItem2 => anItem2.Element("Title").Value == "Sturz von der Leiter").Select(anItem2 => anItem2.Element("DisplayTitle").Value));
+                             StudyListProvider.TitleItems.Where(aCandidate => aCandidate.Element("Title").Value == "Sturz von der Leiter").Select(aCandidate => aCandidate.Element("DisplayTitle").Value));
                 Assert.Equal(aFilePaths[0], myProvider.GetStudy("Sturz von der Leiter").Attribute("DataFilePath").Value);
 
                 XElement anEdit = new XElement("Fallbeispiel", new XAttribute("Titel", "Sturz von der Leiter"));
