@@ -264,8 +264,9 @@ namespace TorneNex.SymeLix
             string aDirectoryPath = Path.Combine(PathProvider.Instance.ApplicationRootDirectoryPath, $"Data-{theOrigin}");
             if (!Directory.Exists(aDirectoryPath))
                 return;
+            HashSet<string> aHeldFilePaths = new HashSet<string>(StudyRecords.Select(aRecord => (string)aRecord.Data.Attribute("DataFilePath")));
             foreach (string aFilePath in Directory.GetFiles(aDirectoryPath, "Fallbeispiel--*.xml", SearchOption.AllDirectories).OrderBy(aFilePath => aFilePath))
-                if (!StudyRecords.Any(aRecord => (string)aRecord.Data.Attribute("DataFilePath") == aFilePath))
+                if (!aHeldFilePaths.Contains(aFilePath))
                     LoadStudyFileData(aFilePath, theOrigin, null);
         }
 
