@@ -64,14 +64,17 @@ namespace TorneNex.SymeLix.Tests
         [Fact]
         public void ErrorItemsHaveTheOriginError()
         {
-            WithStudyFiles("User", new[] { ("Fallbeispiel--Kaputt.xml", "<Fallbeispiel Titel="), ("Fallbeispiel--Leer.xml", "<Fallbeispiel Titel='' />") }, aFilePaths =>
+            WithStudyFiles("User", new[] { ("Fallbeispiel--Kaputt.xml", "<Fallbeispiel Titel="), ("Fallbeispiel--Leer.xml", "<Fallbeispiel Titel='' />"),
+                                           ("Fallbeispiel--Kombiniert.xml", "<Fallbeispiel Titel='Kombiniert'><Notfallart /></Fallbeispiel>") }, aFilePaths =>
             {
                 foreach (XElement anItem in StudyListProvider.TitleItems.Where(aCandidate => aCandidate.Element("Error") != null))
                 {
                     Assert.True(myProvider.IsStudyTitle(anItem.Element("Title").Value));
                     Assert.Equal("Error", myProvider.GetStudyOrigin(anItem.Element("Title").Value));
                 }
+                Assert.Equal(3, StudyListProvider.TitleItems.Count(anItem => anItem.Element("Error") != null));
                 myProvider.RemoveStudy("Fallbeispiel--Leer.xml");
+                myProvider.RemoveStudy("Fallbeispiel--Kombiniert.xml");
                 Assert.Equal("Fallbeispiel--Kaputt.xml", StudyListProvider.TitleItems.Single(anItem => anItem.Element("Error") != null).Element("Title").Value);
             });
         }

@@ -120,8 +120,8 @@ namespace TorneNex.SymeLix
             try
             {
                 aStudy = XElement.Load(theFilePath);
-                if (aStudy.Name != "Fallbeispiel" || string.IsNullOrWhiteSpace((string)aStudy.Attribute("Titel")))
-                    throw new FormatException("Root element 'Fallbeispiel' with a non-empty attribute 'Titel' expected.");
+                if (aStudy.Name != "Fallbeispiel" || new[] { aStudy }.Concat(aStudy.Elements("Notfallart")).Any(aCase => string.IsNullOrWhiteSpace((string)aCase.Attribute("Titel"))))
+                    throw new FormatException("Root element 'Fallbeispiel' and each 'Notfallart' in it with a non-empty attribute 'Titel' expected.");
             }
             catch (Exception e)
             {
