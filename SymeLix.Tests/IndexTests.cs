@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -67,11 +68,11 @@ namespace TorneNex.SymeLix.Tests
         }
 
         [Fact]
-        public void TitleConformityCommitsOrDisagrees()
+        public void TitleConformityAgreesOrDisagrees()
         {
             XElement aData = new DocumentTitleConformityProvider().DocumentTitleConformityData;
 
-            Assert.Equal(new[] { "commit", "disagree" }, aData.Elements("Document").Select(aDocument => aDocument.Attribute("DocumentDataStatus").Value));
+            Assert.Equal(new[] { "agree", "disagree" }, aData.Elements("Document").Select(aDocument => aDocument.Attribute("DocumentDataStatus").Value));
         }
 
         [Fact]
@@ -81,6 +82,17 @@ namespace TorneNex.SymeLix.Tests
 
             Assert.Equal("2", aData.Attribute("NumberOfImages").Value);
             Assert.EndsWith("Verband.png", aData.Elements("ImageData").Single().Element("File").Attribute("FilePath").Value);
+
+            string anUntitledFilePath = RootPath("Data", "Procedures", "Text", "Ohne-Titel.xhtml");
+            File.WriteAllText(anUntitledFilePath, "<html xmlns='http://www.w3.org/1999/xhtml'><body><img src='../../Images/Procedures/Wundauflage.png' /></body></html>");
+            try
+            {
+                Assert.Equal(2, new DocumentsImagesTitleProvider().CreateDocumentsImagesData().Elements("ImageData").Count());
+            }
+            finally
+            {
+                File.Delete(anUntitledFilePath);
+            }
         }
     }
 }

@@ -182,10 +182,12 @@ namespace TorneNex.SymeLix.Tests
                          XmlArtefactListProvider.GetEmergencysTitleItems().Single(anItem => anItem.Element("Title").Value == "Kopfverletzung").Element("QueryString").Value);
             Assert.Equal(4, XmlArtefactListProvider.GetLocationsTitleItems().Count);
             Assert.Equal(2, XmlArtefactListProvider.GetPositionsTitleItems().Count);
-            foreach (var aList in new Func<IList<XElement>>[] { XmlArtefactListProvider.GetSupplementFracturesTitleItems, XmlArtefactListProvider.GetSupplementGlossaryTitleItems,
-                                                                XmlArtefactListProvider.GetSupplementInfectionsTitleItems, XmlArtefactListProvider.GetSupplementNotesTitleItems,
-                                                                XmlArtefactListProvider.GetSupplementParasiteTitleItems, XmlArtefactListProvider.GetSupplementPoisoningTitleItems })
-                Assert.NotEmpty(aList());
+            foreach (string aCategory in XmlArtefactListProvider.CategoryTitleItems.Select(anItem => anItem.Element("Name").Value))
+            {
+                var anItems = (IList<XElement>) typeof(XmlArtefactListProvider).GetMethod($"Get{aCategory}TitleItems").Invoke(null, null);
+                Assert.NotEmpty(anItems);
+                Assert.All(anItems, anItem => Assert.Equal(aCategory, anItem.Element("Category").Value));
+            }
         }
     }
 }

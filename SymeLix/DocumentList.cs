@@ -10,14 +10,6 @@ namespace TorneNex.SymeLix
     {
         private List<DocumentListEntry> myEntries = new List<DocumentListEntry>();
 
-        /// <summary>
-        /// -1 while the list is empty, as LastIndex.
-        /// </summary>
-        public int FirstIndex
-        {
-            get { return myEntries.Count == 0 ? -1 : 0; }
-        }
-
         public int LastIndex
         {
             get { return myEntries.Count - 1; }

@@ -92,7 +92,7 @@ namespace TorneNex.SymeLix
       // Leading spaces of DisplayTitle are ignored.
       if (!strArray[0].EndsWith(strArray[3].TrimStart(new char[1] {' '})))
         return "disagree";
-      return "commit";
+      return "agree";
     }
 
     private XElement FillDocumentDataTitles(XElement theDocumentTextIdentifier, XElement theXhtmlDocument)

@@ -32,15 +32,16 @@ namespace TorneNex.SymeLix
         // The output follows the stylesheet's xsl:output settings.
         XmlWriterSettings aSettingsSettings = aXslTransform.OutputSettings;
 
-        XmlReader aReader = XmlReader.Create(theReader, anOutputEncoding);
+        using (XmlReader aReader = XmlReader.Create(theReader, anOutputEncoding))
         // An existing result file is overwritten.
-        XmlWriter aWriter = XmlWriter.Create(theResultFilePath, aSettingsSettings);
-
-        aXslTransform.Transform(aReader, theXslArguments, aWriter, anUriResolver);
-        aReader.Close();
-        // The writer is closed before the path is returned, so the file is complete when the
-        // caller opens it.
-        aWriter.Close();
+        using (XmlWriter aWriter = XmlWriter.Create(theResultFilePath, aSettingsSettings))
+        {
+          aXslTransform.Transform(aReader, theXslArguments, aWriter, anUriResolver);
+          aReader.Close();
+          // The writer is closed before the path is returned, so the file is complete when the
+          // caller opens it.
+          aWriter.Close();
+        }
 
         return (new FileInfo(theResultFilePath)).FullName;
       }

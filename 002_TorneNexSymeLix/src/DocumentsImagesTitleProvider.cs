@@ -57,7 +57,7 @@ namespace TorneNex.SymeLix
     {
       List<string> anImgTitles =
         theImageData.Descendants(XhtmlDocumentProvider.XhtmlNamespace + "img")
-          .Select<XElement, string>(aImgTag => aImgTag.Attribute((XName)"title").Value).Distinct().ToList<string>();
+          .Select<XElement, string>(aImgTag => (string)aImgTag.Attribute((XName)"title")).Distinct().ToList<string>();
       // Zero or one distinct title counts as equal. Distinct compares exactly, so titles differing
       // only in case or spacing count as different.
       return (anImgTitles.Count<string>() <= 1);

@@ -433,7 +433,7 @@ namespace TorneNex.SymeLix
             try
             {
                 if (HostingEnvironment.IsHosted)
-                    return $@"...\Sf-Images";
+                    return new DirectoryInfo(Path.Combine(ApplicationRootDirectoryPath, "..", "..", "Sf-Images")).FullName;
                 else
                     return GetRootDirectoryPath("Images");
             }

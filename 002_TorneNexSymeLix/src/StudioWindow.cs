@@ -320,6 +320,7 @@ namespace TorneNex.SymeLix
             // The sender is the inner file list of an expander, and its selected item is the
             // clicked file.
             ListBoxItem anArchiveTrainingDataDirectoryListBoxItem = ( theSender as ListBox ).SelectedItem as ListBoxItem;
+            if ( anArchiveTrainingDataDirectoryListBoxItem == null ) return;
             SetArchiveFileListBoxesSelection( anArchiveTrainingDataDirectoryListBoxItem );
             ShowFileDataSummary( GetArchiveFileListBoxItemFileInfo( anArchiveTrainingDataDirectoryListBoxItem ) );
         }
@@ -372,12 +373,18 @@ namespace TorneNex.SymeLix
 
         void myArchiveUserDeleteButton_Click( object sender, RoutedEventArgs e )
         {
-            Mouse.OverrideCursor = Cursors.Wait;
-            RemoveUserTrainingDataFile( ( string ) myUserTrainingDataFileNameTextBox.Tag );
-            TrainingsProvider.Instance.ReloadUserData( );
-            InitializeArchiveUserTrainingsStoryBooksListBox( );
-            InitializeSelectionTrainingsStoryBooksListBox( );
-            Mouse.OverrideCursor = null;
+            try
+            {
+                Mouse.OverrideCursor = Cursors.Wait;
+                RemoveUserTrainingDataFile( ( string ) myUserTrainingDataFileNameTextBox.Tag );
+                TrainingsProvider.Instance.ReloadUserData( );
+                InitializeArchiveUserTrainingsStoryBooksListBox( );
+                InitializeSelectionTrainingsStoryBooksListBox( );
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
         }
 
         void myArchiveUserImportButton_Click( object sender, RoutedEventArgs e )

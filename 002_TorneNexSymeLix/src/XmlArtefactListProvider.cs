@@ -90,7 +90,7 @@ namespace TorneNex.SymeLix
       foreach (string aPosition in aPositionContext.Descendants("Position")
         .Select(aPositionElement => aPositionElement.Attribute("Title").Value).ToList())
       {
-        aTitleItems.Add(GetTitleItem("SupplementGlossary", @"Data\Positions\Positions.xml", aPosition,
+        aTitleItems.Add(GetTitleItem("Positions", @"Data\Positions\Positions.xml", aPosition,
           string.Format("//Position[@Title = '{0}']", aPosition)));
       }
 
@@ -156,7 +156,7 @@ namespace TorneNex.SymeLix
       foreach (string anInfection in anInfectionContext.Descendants("Infection")
         .Select(aInfection => aInfection.Element("Name").Value).ToList())
       {
-        aTitleItems.Add(GetTitleItem("SupplementGlossary", @"Data\Supplements\Infections.xml", anInfection,
+        aTitleItems.Add(GetTitleItem("SupplementInfections", @"Data\Supplements\Infections.xml", anInfection,
           string.Format("//Infection[Name = '{0}']", anInfection)));
       }
 

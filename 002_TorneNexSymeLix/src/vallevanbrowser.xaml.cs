@@ -413,17 +413,21 @@ namespace TorneNex.SymeLix
         private void HandleInternalLink(string theReference)
         {
             Mouse.OverrideCursor = Cursors.Wait;
+            try
+            {
+                ValleVanDocument theDocument = myDocumentServer.GetDocument(theReference, FindPattern);
+                // Attaching the handler makes links inside the new document route back through this
+                // browser as well.
+                theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
 
-            ValleVanDocument theDocument = myDocumentServer.GetDocument(theReference, FindPattern);
-            // Attaching the handler makes links inside the new document route back through this
-            // browser as well.
-            theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
+                myDocumentList.Add(theDocument);
 
-            myDocumentList.Add(theDocument);
-
-            Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
-
-            Mouse.OverrideCursor = null;
+                Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
         }
 
         private void HandlePresentationLink(string theReference)
@@ -505,7 +509,7 @@ namespace TorneNex.SymeLix
          myDocumentList.Add(theDocument);
 
          // routes homepage document, addes to history list, return new history entry
-         Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.FirstIndex)); 
+         Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex)); 
       }
 
       #endregion Initialize
@@ -520,129 +524,157 @@ namespace TorneNex.SymeLix
       public void Navigate(string theUniformDocumentIdentifier)
       {
          Mouse.OverrideCursor = Cursors.Wait;
+         try
+         {
+            // build document instance 
+            ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, FindPattern);
+            theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
 
-         // build document instance 
-         ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, FindPattern);
-         theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
+            // add created document to list
+            myDocumentList.Add(theDocument);
 
-         // add created document to list
-         myDocumentList.Add(theDocument);
-
-         // routes created document, add history list, return new history entry
-         Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
-
-         Mouse.OverrideCursor = null;
+            // routes created document, add history list, return new history entry
+            Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
+         }
+         finally
+         {
+            Mouse.OverrideCursor = null;
+         }
       }
 
       public void Navigate(string theUniformDocumentIdentifier, string theLocationTitle, string theQualificationTitle, string theLateralityTitle, string[] theStressFactorsTitles)
       {
          Mouse.OverrideCursor = Cursors.Wait;
-
-         // build document instance 
-         ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theLocationTitle, theQualificationTitle,
-                                        theLateralityTitle, theStressFactorsTitles, FindPattern);
-         theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
+         try
+         {
+            // build document instance 
+            ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theLocationTitle, theQualificationTitle,
+                                           theLateralityTitle, theStressFactorsTitles, FindPattern);
+            theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
     
-         // add created document to list
-         myDocumentList.Add(theDocument);
+            // add created document to list
+            myDocumentList.Add(theDocument);
 
-         // routes created document, add history list, return new history entry
-         Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
-
-         Mouse.OverrideCursor = null;
+            // routes created document, add history list, return new history entry
+            Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
+         }
+         finally
+         {
+            Mouse.OverrideCursor = null;
+         }
       }
 
       public void Navigate(string theUniformDocumentIdentifier, Training theTraining, string theQualificationTitle)
       {
          Mouse.OverrideCursor = Cursors.Wait;
+         try
+         {
+            // build document instance 
+            ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theTraining, theQualificationTitle, FindPattern);
+            // A training without a title is listed simply as "Training".
+            theDocument.Title = theTraining.Title == null ? "Training" : string.Format("Training: {0}", theTraining.Title);
+            theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
 
-         // build document instance 
-         ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theTraining, theQualificationTitle, FindPattern);
-         // A training without a title is listed simply as "Training".
-         theDocument.Title = theTraining.Title == null ? "Training" : string.Format("Training: {0}", theTraining.Title);
-         theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
+            // add created document to list
+            myDocumentList.Add(theDocument);
 
-         // add created document to list
-         myDocumentList.Add(theDocument);
-
-         // routes created document, add history list, return new history entry
-         Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
-
-         Mouse.OverrideCursor = null;
+            // routes created document, add history list, return new history entry
+            Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
+         }
+         finally
+         {
+            Mouse.OverrideCursor = null;
+         }
       }
 
       public void Navigate(string theUniformDocumentIdentifier, Exercise theExercise, string theQualificationTitle)
       {
          Mouse.OverrideCursor = Cursors.Wait;
+         try
+         {
+            // build document instance 
+            ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theExercise, theQualificationTitle, FindPattern);
+            // An exercise without a title is listed simply as "Übung".
+            theDocument.Title = theExercise.Title == null ? "Übung" : string.Format("Übung: {0}", theExercise.Title);
+            theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
 
-         // build document instance 
-         ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theExercise, theQualificationTitle, FindPattern);
-         // An exercise without a title is listed simply as "Übung".
-         theDocument.Title = theExercise.Title == null ? "Übung" : string.Format("Übung: {0}", theExercise.Title);
-         theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
+            // add created document to list
+            myDocumentList.Add(theDocument);
 
-         // add created document to list
-         myDocumentList.Add(theDocument);
-
-         // routes created document, add history list, return new history entry
-         Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
-
-         Mouse.OverrideCursor = null;
+            // routes created document, add history list, return new history entry
+            Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
+         }
+         finally
+         {
+            Mouse.OverrideCursor = null;
+         }
       }
 
       public void Navigate(string theUniformDocumentIdentifier, XElement theDocumentData)
       {
          Mouse.OverrideCursor = Cursors.Wait;
+         try
+         {
+            // build document instance 
+            ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theDocumentData, FindPattern);
+            // The title comes from the DisplayTitle attribute when present, or else from the
+            // identifier.
+            theDocument.Title = GetDocumentTitle(theDocumentData.Attribute("DisplayTitle"), theUniformDocumentIdentifier);
+            theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
 
-         // build document instance 
-         ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theDocumentData, FindPattern);
-         // The title comes from the DisplayTitle attribute when present, or else from the
-         // identifier.
-         theDocument.Title = GetDocumentTitle(theDocumentData.Attribute("DisplayTitle"), theUniformDocumentIdentifier);
-         theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
+            // add created document to list
+            myDocumentList.Add(theDocument);
 
-         // add created document to list
-         myDocumentList.Add(theDocument);
-
-         // routes created document, add history list, return new history entry
-         Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
-
-         Mouse.OverrideCursor = null;
+            // routes created document, add history list, return new history entry
+            Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
+         }
+         finally
+         {
+            Mouse.OverrideCursor = null;
+         }
       }
 
       public void Navigate(string theUniformDocumentIdentifier, XElement theXElement, FileInfo theXsltFilePath)
       {
          Mouse.OverrideCursor = Cursors.Wait;
+         try
+         {
+            // build document instance 
+            ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theXElement, theXsltFilePath, FindPattern);
+            theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
 
-         // build document instance 
-         ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theXElement, theXsltFilePath, FindPattern);
-         theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
+            // add created document to list
+            myDocumentList.Add(theDocument);
 
-         // add created document to list
-         myDocumentList.Add(theDocument);
-
-         // routes created document, add history list, return new history entry
-         Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
-
-         Mouse.OverrideCursor = null;
+            // routes created document, add history list, return new history entry
+            Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
+         }
+         finally
+         {
+            Mouse.OverrideCursor = null;
+         }
       }
 
       public void Navigate(string theUniformDocumentIdentifier, Exception theException)
       {
          Mouse.OverrideCursor = Cursors.Wait;
+         try
+         {
+            ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theException, FindPattern);
+            // Error reports always get this fixed title, whatever the exception.
+            theDocument.Title = "Fehlerreport: Programmausführung";
+            theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
 
-         ValleVanDocument theDocument = myDocumentServer.GetDocument(theUniformDocumentIdentifier, theException, FindPattern);
-         // Error reports always get this fixed title, whatever the exception.
-         theDocument.Title = "Fehlerreport: Programmausführung";
-         theDocument.DocumentLinkClicked += ValleVanBrowser_DocumentLinkClicked;
+            // add created document to list
+            myDocumentList.Add(theDocument);
 
-         // add created document to list
-         myDocumentList.Add(theDocument);
-
-         // routes created document, add history list, return new history entry
-         Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
-
-         Mouse.OverrideCursor = null;
+            // routes created document, add history list, return new history entry
+            Display(myDocumentHistory.Add(theDocument.Title, myDocumentList.LastIndex));
+         }
+         finally
+         {
+            Mouse.OverrideCursor = null;
+         }
       }
 
       #endregion Navigate
@@ -663,8 +695,8 @@ namespace TorneNex.SymeLix
                 // ShowDialog returns false on cancel, and then nothing is written.
                 if (mySaveFileDialog.ShowDialog() == false) return;
 
-                FlowDocumentServer.SaveAsXpsFile(myDocumentList.Get(myDocumentHistory.Current.DocumentListIndex).Document.Content, mySaveFileDialog.FileName.Replace(".pdf", ".xps"));
-                FlowDocumentServer.SaveAsPdfFile(mySaveFileDialog.FileName.Replace(".pdf", ".xps"), mySaveFileDialog.FileName);
+                FlowDocumentServer.SaveAsXpsFile(myDocumentList.Get(myDocumentHistory.Current.DocumentListIndex).Document.Content, Path.ChangeExtension(mySaveFileDialog.FileName, ".xps"));
+                FlowDocumentServer.SaveAsPdfFile(Path.ChangeExtension(mySaveFileDialog.FileName, ".xps"), mySaveFileDialog.FileName);
             }
             catch (Exception theException)
             {
