@@ -354,6 +354,7 @@ namespace TorneNex.SymeLix
     private void myArchiveFileListBox_MouseLeftButtonUp(object theSender, MouseButtonEventArgs e)
     {
       ListBoxItem mySelectedFileListBoxItem = (theSender as ListBox).SelectedItem as ListBoxItem;
+      if(mySelectedFileListBoxItem == null) return;
       SetArchiveFileListBoxesSelection(mySelectedFileListBoxItem);
       ShowFileDataSummary(GetArchiveFileListBoxItemFileInfo(mySelectedFileListBoxItem));
     }
@@ -411,14 +412,20 @@ namespace TorneNex.SymeLix
 
     private void myArchiveUserDeleteButton_Click(object sender, RoutedEventArgs e)
     {
-      Mouse.OverrideCursor = Cursors.Wait;
-      // With no user exercise selected, the Tag is null and File.Exists(null) is false, so nothing
-      // is deleted but the lists are still reloaded.
-      RemoveUserExerciseDataFile(myUserExerciseDataFileNameTextBox.Tag as string);
-      ReloadAllData();
-      InitializeArchiveUserExercisesStoryBooksListBox();
-      InitializeSelectionExercisesStoryBooksListBox();
-      Mouse.OverrideCursor = null;
+      try
+      {
+        Mouse.OverrideCursor = Cursors.Wait;
+        // With no user exercise selected, the Tag is null and File.Exists(null) is false, so nothing
+        // is deleted but the lists are still reloaded.
+        RemoveUserExerciseDataFile(myUserExerciseDataFileNameTextBox.Tag as string);
+        ReloadAllData();
+        InitializeArchiveUserExercisesStoryBooksListBox();
+        InitializeSelectionExercisesStoryBooksListBox();
+      }
+      finally
+      {
+        Mouse.OverrideCursor = null;
+      }
     }
 
     private void myArchiveUserImportButton_Click(object sender, RoutedEventArgs e)
@@ -1025,8 +1032,9 @@ namespace TorneNex.SymeLix
 
     private void myDefinitionLocationSceneOpenEditorButton_Click(object sender, RoutedEventArgs e)
     {
-      // Requires a loaded or created definition exercise. A missing LocationScene fills the editor
-      // with empty fields.
+      // With no exercise loaded a new empty one is created, as when adding an actor. A missing
+      // LocationScene fills the editor with empty fields.
+      if(myDefinitionTabExercise == null) myDefinitionTabExercise = new Exercise();
       myDefinitionLocationSceneEditorIdComboBox.Text = GetLocationSceneId(myDefinitionTabExercise.LocationScene);
       myDefinitionLocationSceneEditorDisplayTitleTextBox.Text = GetLocationSceneDisplayTitle(myDefinitionTabExercise.LocationScene);
       myDefinitionLocationSceneEditorTextTextBox.Text = GetLocationSceneText(myDefinitionTabExercise.LocationScene);
@@ -1979,6 +1987,9 @@ namespace TorneNex.SymeLix
       {
         myLocationPatientTextTextBoxText.AppendLine(myLocationPatientMessage.Value);
       }
+      // No line break after the last message, so taking the text unchanged adds no empty Message.
+      if(theLocationPatient.Elements("Message").Count() > 0)
+        myLocationPatientTextTextBoxText.Remove(myLocationPatientTextTextBoxText.Length - System.Environment.NewLine.Length, System.Environment.NewLine.Length);
       myDefinitionActorPanelLocationPatientTextTextBox.Text = myLocationPatientTextTextBoxText.ToString();
     }
 
