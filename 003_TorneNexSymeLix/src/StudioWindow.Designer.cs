@@ -612,6 +612,7 @@ namespace TorneNex.SymeLix
 
 		private void myQueryDataCreatorProgressStartButton_Click(object sender, RoutedEventArgs e)
 		{
+			if (myStudyQueryDataCreatorBackgroundWorker != null && myStudyQueryDataCreatorBackgroundWorker.IsBusy) return;
 			myStudyQueryDataCreatorBackgroundWorker = GetStudyQueryDataCreatorProgressBackgroundWorker();
 			myStudyQueryDataCreatorBackgroundWorker.RunWorkerAsync(null);
 		}
@@ -712,11 +713,12 @@ namespace TorneNex.SymeLix
 
 		private void myStudyQueryDataCreatorBackgroundWorker_ProgressCompleted(object sender, RunWorkerCompletedEventArgs theEventArguments)
 		{
-			myStudyQueryDataCreatorProgressProgressBar.Value = theEventArguments.Cancelled ? 0 : 100;
+			myStudyQueryDataCreatorProgressProgressBar.Value = theEventArguments.Cancelled || theEventArguments.Error != null ? 0 : 100;
 			myStudyQueryDataCreatorCurrentItemTextBlock.Text = "";
-			myStudyQueryDataCreatorProgressTextBlock.Text = theEventArguments.Cancelled ? "" : "fertig";
+			myStudyQueryDataCreatorProgressTextBlock.Text = theEventArguments.Cancelled || theEventArguments.Error != null ? "" : "fertig";
 			myQueryDataCreatorProgressCancelButton.IsEnabled = false;
 			Mouse.OverrideCursor = null;
+			if (theEventArguments.Error != null) throw new GarralioToolException("Create study query data failed.", theEventArguments.Error);
 		}
 
 		private class StudyQueryDataCreatorProgressData
@@ -902,7 +904,7 @@ namespace TorneNex.SymeLix
 
 		private void ResetDefinitionWorkData()
 		{
-			myMedicalCaseDraft = null;
+			myMedicalCaseDraft = new MedicalCaseDraft();
 		}
 
 		private void ResetDefinitionShowData()
@@ -1414,6 +1416,8 @@ namespace TorneNex.SymeLix
 		private bool ShowStudy(XElement theStudy)
 		{
 			bool myIsStudy = MedicalRecordProvider.Instance.IsStudyTitle(theStudy.Attribute("Titel").Value);
+			XElement myStudy = myIsStudy ? MedicalRecordProvider.Instance.GetStudy(theStudy.Attribute("Titel").Value) : null;
+			string myStudyOrigin = myIsStudy ? MedicalRecordProvider.Instance.GetStudyOrigin(theStudy.Attribute("Titel").Value) : null;
 			try
 			{
 				if (myIsStudy) MedicalRecordProvider.Instance.RemoveStudy(theStudy.Attribute("Titel").Value);
@@ -1423,7 +1427,8 @@ namespace TorneNex.SymeLix
 			}
 			finally
 			{
-				if (!myIsStudy) MedicalRecordProvider.Instance.RemoveStudy(theStudy.Attribute("Titel").Value);
+				MedicalRecordProvider.Instance.RemoveStudy(theStudy.Attribute("Titel").Value);
+				if (myIsStudy) MedicalRecordProvider.Instance.AddStudy(myStudy, myStudyOrigin);
 			}
 		}
 
@@ -1431,6 +1436,8 @@ namespace TorneNex.SymeLix
 		{
 			bool myIsStudy = MedicalRecordProvider.Instance.IsStudyTitle(theEmergency.Attribute("Titel").Value);
 			bool myIsEmergency = MedicalRecordProvider.Instance.IsEmergencyTitle(theEmergency.Attribute("Titel").Value);
+			XElement myEmergency = myIsEmergency ? MedicalRecordProvider.Instance.GetEmergency(theEmergency.Attribute("Titel").Value) : null;
+			string myEmergencyOrigin = myIsEmergency ? MedicalRecordProvider.Instance.GetEmergencyOrigin(theEmergency.Attribute("Titel").Value) : null;
 			try
 			{
 				if (myIsEmergency) MedicalRecordProvider.Instance.RemoveEmergency(theEmergency.Attribute("Titel").Value);
@@ -1442,7 +1449,8 @@ namespace TorneNex.SymeLix
 			finally
 			{
 				if (!myIsStudy) MedicalRecordProvider.Instance.RemoveStudy(theEmergency.Attribute("Titel").Value);
-				if (!myIsEmergency) MedicalRecordProvider.Instance.RemoveEmergency(theEmergency.Attribute("Titel").Value);
+				MedicalRecordProvider.Instance.RemoveEmergency(theEmergency.Attribute("Titel").Value);
+				if (myIsEmergency) MedicalRecordProvider.Instance.AddEmergency(myEmergency, myEmergencyOrigin);
 			}
 		}
 
