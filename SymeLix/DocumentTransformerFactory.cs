@@ -23,18 +23,18 @@ namespace TorneNex.SymeLix
         XsltSettings aSettings = new XsltSettings(true, false);
         aXslTransform.Load(theXslFilePath, aSettings, anUriResolver);
 
-        XmlReaderSettings anOutputEncoding = new XmlReaderSettings();
+        XmlReaderSettings aReaderSettings = new XmlReaderSettings();
         // Closing aReader also closes the caller's StringReader, so it cannot be read again.
-        anOutputEncoding.CloseInput = true;
+        aReaderSettings.CloseInput = true;
         // A DOCTYPE is skipped instead of making the load fail.
-        anOutputEncoding.DtdProcessing = DtdProcessing.Ignore;
+        aReaderSettings.DtdProcessing = DtdProcessing.Ignore;
 
         // The output follows the stylesheet's xsl:output settings.
-        XmlWriterSettings aSettingsSettings = aXslTransform.OutputSettings;
+        XmlWriterSettings aWriterSettings = aXslTransform.OutputSettings;
 
-        using (XmlReader aReader = XmlReader.Create(theReader, anOutputEncoding))
+        using (XmlReader aReader = XmlReader.Create(theReader, aReaderSettings))
         // An existing result file is overwritten.
-        using (XmlWriter aWriter = XmlWriter.Create(theResultFilePath, aSettingsSettings))
+        using (XmlWriter aWriter = XmlWriter.Create(theResultFilePath, aWriterSettings))
         {
           aXslTransform.Transform(aReader, theXslArguments, aWriter, anUriResolver);
           aReader.Close();
@@ -62,14 +62,14 @@ namespace TorneNex.SymeLix
         XsltSettings aSettings = new XsltSettings(true, false);
         aXslTransform.Load(theXslFilePath, aSettings, anUriResolver);
 
-        XmlReaderSettings anOutputEncoding = new XmlReaderSettings();
-        anOutputEncoding.CloseInput = true;
-        anOutputEncoding.DtdProcessing = DtdProcessing.Ignore;
+        XmlReaderSettings aReaderSettings = new XmlReaderSettings();
+        aReaderSettings.CloseInput = true;
+        aReaderSettings.DtdProcessing = DtdProcessing.Ignore;
 
-        XmlWriterSettings aSettingsSettings = aXslTransform.OutputSettings;
+        XmlWriterSettings aWriterSettings = aXslTransform.OutputSettings;
 
-        XmlReader aReader = XmlReader.Create(theReader, anOutputEncoding);
-        XmlWriter aWriter = XmlWriter.Create(theWriter, aSettingsSettings);
+        XmlReader aReader = XmlReader.Create(theReader, aReaderSettings);
+        XmlWriter aWriter = XmlWriter.Create(theWriter, aWriterSettings);
 
         aXslTransform.Transform(aReader, theXslArguments, aWriter, anUriResolver);
         aReader.Close();

@@ -18,31 +18,31 @@ namespace TorneNex.SymeLix
         XElement aDocumentsImagesData = (new DocumentsImagesDataProvider()).CreateDocumentsImagesData();
         // The count is taken before any filtering, so NumberOfImages is the total of all images,
         // not the number left in the result.
-        aDocumentsImagesData.Add(new XAttribute((XName)"NumberOfImages", (object)
-          aDocumentsImagesData.Elements((XName)"ImageData").Count<XElement>().ToString()));
-        aDocumentsImagesData.Elements((XName)"ImageData")
-          .Where(aItem=>aItem.Element((XName)"File").Attribute((XName)"FileExists").Value == "False")
+        aDocumentsImagesData.Add(new XAttribute("NumberOfImages",
+          aDocumentsImagesData.Elements("ImageData").Count().ToString()));
+        aDocumentsImagesData.Elements("ImageData")
+          .Where(aItem=>aItem.Element("File").Attribute("FileExists").Value == "False")
           .Remove();
         // Documents is removed before the three following filters because they read
         // Element("Documents") without a null check and would throw on an entry that has none.
-        aDocumentsImagesData.Elements((XName)"ImageData")
-          .Where(aItem=>aItem.Element((XName)"Documents") == null)
+        aDocumentsImagesData.Elements("ImageData")
+          .Where(aItem=>aItem.Element("Documents") == null)
           .Remove();
-        aDocumentsImagesData.Elements((XName)"ImageData")
-          .Where(aItem=>aItem.Element((XName)"Documents").Element((XName)"Supplement") != null)
+        aDocumentsImagesData.Elements("ImageData")
+          .Where(aItem=>aItem.Element("Documents").Element("Supplement") != null)
           .Remove();
-        aDocumentsImagesData.Elements((XName)"ImageData")
-          .Where(aItem=>aItem.Element((XName)"Documents").Element((XName)"XsltCode") != null)
+        aDocumentsImagesData.Elements("ImageData")
+          .Where(aItem=>aItem.Element("Documents").Element("XsltCode") != null)
           .Remove();
-        aDocumentsImagesData.Elements((XName)"ImageData")
-          .Where(aItem=>aItem.Element((XName)"Documents").Element((XName)"SourceCode") != null)
+        aDocumentsImagesData.Elements("ImageData")
+          .Where(aItem=>aItem.Element("Documents").Element("SourceCode") != null)
           .Remove();
         // An image used by a single ImageTag has no second title to compare with.
-        aDocumentsImagesData.Elements((XName)"ImageData")
-          .Where(aItem=>aItem.Descendants((XName)"ImageTag").Count<XElement>() == 1)
+        aDocumentsImagesData.Elements("ImageData")
+          .Where(aItem=>aItem.Descendants("ImageTag").Count() == 1)
           .Remove();
         // What remains are images shown under at least two distinct titles.
-        aDocumentsImagesData.Elements((XName)"ImageData")
+        aDocumentsImagesData.Elements("ImageData")
           .Where(aItem=>AreImgTitlesEqual(aItem))
           .Remove();
         return aDocumentsImagesData;
@@ -57,10 +57,10 @@ namespace TorneNex.SymeLix
     {
       List<string> anImgTitles =
         theImageData.Descendants(XhtmlDocumentProvider.XhtmlNamespace + "img")
-          .Select<XElement, string>(aImgTag => (string)aImgTag.Attribute((XName)"title")).Distinct().ToList<string>();
+          .Select(aImgTag => (string)aImgTag.Attribute("title")).Distinct().ToList();
       // Zero or one distinct title counts as equal. Distinct compares exactly, so titles differing
       // only in case or spacing count as different.
-      return (anImgTitles.Count<string>() <= 1);
+      return (anImgTitles.Count() <= 1);
     }
 
   }

@@ -94,13 +94,12 @@ namespace TorneNex.SymeLix
 
     private XElement GetRawDataTree()
     {
-      XElement aDocumentsTree = new XElement((XName)"RawData", this.GetDocumentsTree("RawData", "Artefakte"));
-      return aDocumentsTree;
+      return new XElement("RawData", this.GetDocumentsTree("RawData", "Artefakte"));
     }
 
     private XElement GetDocumentsTree(string theUser, string theTitle)
     {
-      XElement aDocumentsTree = new XElement((XName)"Documents");
+      XElement aDocumentsTree = new XElement("Documents");
       this.AddDocumentsTreeMetaData(aDocumentsTree, theUser, theTitle);
       this.AddDocumentsTreeChapterBranchs(aDocumentsTree, theUser);
 
@@ -110,31 +109,30 @@ namespace TorneNex.SymeLix
     private void AddDocumentsTreeMetaData(
       XElement theDocumentsTree, string theUser, string theTitle)
     {
-      theDocumentsTree.Add(new XAttribute((XName)"User", (object)theUser));
-      theDocumentsTree.Add(new XAttribute((XName)"DisplayTitle", (object)theTitle));
-      theDocumentsTree.Add(new XAttribute((XName)"UniformArtefactIdentifier", (object)"DocumentsTree"));
-      theDocumentsTree.Add(new XAttribute((XName)"IsExpanded", (object)"True"));
-      theDocumentsTree.Add(new XAttribute((XName)"IsSelected", (object)"False"));
-      XAttribute anAttribute = new XAttribute((XName)"Edition", (object)string.Format(
-        "Virtuelle ValleVan - {0}", (object)DateTime.Now.ToString("yyyy-MMM-dd HH:mm:ss")));
-      theDocumentsTree.Add(anAttribute);
+      theDocumentsTree.Add(new XAttribute("User", theUser));
+      theDocumentsTree.Add(new XAttribute("DisplayTitle", theTitle));
+      theDocumentsTree.Add(new XAttribute("UniformArtefactIdentifier", "DocumentsTree"));
+      theDocumentsTree.Add(new XAttribute("IsExpanded", "True"));
+      theDocumentsTree.Add(new XAttribute("IsSelected", "False"));
+      theDocumentsTree.Add(new XAttribute("Edition", string.Format(
+        "Virtuelle ValleVan - {0}", DateTime.Now.ToString("yyyy-MMM-dd HH:mm:ss"))));
     }
 
     private void AddDocumentsTreeChapterBranchs(
       XElement theDocumentsTree, string theUser)
     {
       foreach (XElement aChapter in
-        this.mySpecification.Elements((XName)"Chapter").Where<XElement>(
-        (Func<XElement, bool>)(aChapterItem => aChapterItem.Attribute((XName)"User").Value.Contains(theUser))
+        this.mySpecification.Elements("Chapter").Where(
+        aChapterItem => aChapterItem.Attribute("User").Value.Contains(theUser)
        ))
       {
-        theDocumentsTree.Add((object)this.GetChapterBranch(aChapter));
+        theDocumentsTree.Add(this.GetChapterBranch(aChapter));
       }
     }
 
     private XElement GetChapterBranch(XElement theChapter)
     {
-      XElement aChapterBranch = new XElement((XName)"Chapter");
+      XElement aChapterBranch = new XElement("Chapter");
       this.AddChapterBranchMetaData(aChapterBranch, theChapter);
       this.AddChapterBranchSectionBranchs(aChapterBranch, theChapter);
       
@@ -144,36 +142,34 @@ namespace TorneNex.SymeLix
     private void AddChapterBranchMetaData(
       XElement theChapterBranch, XElement theChapter)
     {
-      theChapterBranch.Add(new XAttribute((XName)"DisplayTitle", (object)theChapter.Attribute((XName)"Title").Value));
-      theChapterBranch.Add(new XAttribute((XName)"DisplayNumber", (object)this.GetChapterDisplayNumber(theChapter)));
-      theChapterBranch.Add(new XAttribute((XName)"IsExpanded", (object)"True"));
-      theChapterBranch.Add(new XAttribute((XName)"IsSelected", (object)"False"));
+      theChapterBranch.Add(new XAttribute("DisplayTitle", theChapter.Attribute("Title").Value));
+      theChapterBranch.Add(new XAttribute("DisplayNumber", this.GetChapterDisplayNumber(theChapter)));
+      theChapterBranch.Add(new XAttribute("IsExpanded", "True"));
+      theChapterBranch.Add(new XAttribute("IsSelected", "False"));
       // The identifier key depends only on the title, so chapters with the same title share it.
       theChapterBranch.Add(new XAttribute(
-        (XName)"UniformArtefactIdentifier", (object)TextIdentifierProvider.Instance.GetUniformArtefactIdentifier("Chapter",
-        string.Format("Chapter - {0}", (object)theChapter.Attribute((XName)"Title").Value))));
+        "UniformArtefactIdentifier", TextIdentifierProvider.Instance.GetUniformArtefactIdentifier("Chapter",
+        string.Format("Chapter - {0}", theChapter.Attribute("Title").Value))));
     }
 
     private string GetChapterDisplayNumber(XElement theChapter)
     {
       // A chapter without Number shows a single space rather than an empty string.
-      return theChapter.Attribute((XName)"Number") == null ? " " : theChapter.Attribute((XName)"Number").Value;
+      return theChapter.Attribute("Number") == null ? " " : theChapter.Attribute("Number").Value;
     }
 
     private void AddChapterBranchSectionBranchs(
       XElement theChapterBranch, XElement theChapter)
     {
-      foreach (XElement aSection in theChapter.Elements((XName)"Section"))
+      foreach (XElement aSection in theChapter.Elements("Section"))
       {
-        XElement aSectionBranch = this.GetSectionBranch(aSection);
-
-        theChapterBranch.Add((object)aSectionBranch);
+        theChapterBranch.Add(this.GetSectionBranch(aSection));
       }
     }
 
     private XElement GetSectionBranch(XElement theSection)
     {
-      XElement aSectionBranch = new XElement((XName)"Section");
+      XElement aSectionBranch = new XElement("Section");
       this.AddSectionBranchMetaData(aSectionBranch, theSection);
       this.AddSectionBranchTopicLeafs(aSectionBranch, theSection);
 
@@ -183,22 +179,20 @@ namespace TorneNex.SymeLix
     private void AddSectionBranchMetaData(
       XElement theSectionBranch, XElement theSection)
     {
-      theSectionBranch.Add(new XAttribute((XName)"DisplayTitle", (object)theSection.Attribute((XName)"Title").Value));
-      theSectionBranch.Add(new XAttribute((XName)"IsExpanded", (object)"False"));
-      theSectionBranch.Add(new XAttribute((XName)"IsSelected", (object)"False"));
+      theSectionBranch.Add(new XAttribute("DisplayTitle", theSection.Attribute("Title").Value));
+      theSectionBranch.Add(new XAttribute("IsExpanded", "False"));
+      theSectionBranch.Add(new XAttribute("IsSelected", "False"));
       theSectionBranch.Add(new XAttribute(
-        (XName)"UniformArtefactIdentifier", (object)TextIdentifierProvider.Instance.GetUniformArtefactIdentifier(
-        "Section", string.Format("Section - {0}", (object)theSection.Attribute((XName)"Title").Value))));
+        "UniformArtefactIdentifier", TextIdentifierProvider.Instance.GetUniformArtefactIdentifier(
+        "Section", string.Format("Section - {0}", theSection.Attribute("Title").Value))));
       // Only index-generated sections carry a TopicGenerator and the highlight attributes.
-      if (theSection.Element((XName)"IndexTopicGenerator") != null)
+      if (theSection.Element("IndexTopicGenerator") != null)
       {
-        theSectionBranch.Add((object)new XElement((XName)"TopicGenerator", new object[2]
-        {
-          (object) new XAttribute(theSection.Element((XName) "IndexTopicGenerator").Attribute((XName) "UniformDocumentIdentifierPrefix")),
-          (object) new XElement(theSection.Element((XName) "IndexTopicGenerator").Element((XName) "TopicDataGenerator"))
-        }));
-        theSectionBranch.Add((object)new XAttribute((XName)"HighlightForeground", (object)"Red"));
-        theSectionBranch.Add((object)new XAttribute((XName)"HighlightCursor", (object)"Hand"));
+        theSectionBranch.Add(new XElement("TopicGenerator",
+          new XAttribute(theSection.Element("IndexTopicGenerator").Attribute("UniformDocumentIdentifierPrefix")),
+          new XElement(theSection.Element("IndexTopicGenerator").Element("TopicDataGenerator"))));
+        theSectionBranch.Add(new XAttribute("HighlightForeground", "Red"));
+        theSectionBranch.Add(new XAttribute("HighlightCursor", "Hand"));
       }
     }
 
@@ -206,18 +200,18 @@ namespace TorneNex.SymeLix
       XElement theSectionBranch, XElement theSection)
     {
       // Sections without IndexGenerator stay without topic leaves.
-      if (theSection.Element((XName)"IndexGenerator") != null)
+      if (theSection.Element("IndexGenerator") != null)
       {
-        foreach (XElement theTopic in IndexGenerator.GetTopics(theSection.Element((XName)"IndexGenerator")))
+        foreach (XElement aTopic in IndexGenerator.GetTopics(theSection.Element("IndexGenerator")))
         {
-          theSectionBranch.Add((object) this.GetTopicLeaf(theTopic));
+          theSectionBranch.Add(this.GetTopicLeaf(aTopic));
         }
       }
     }
 
     private XElement GetTopicLeaf(XElement theTopic)
     {
-      XElement aTopicLeaf = new XElement((XName)"Topic");
+      XElement aTopicLeaf = new XElement("Topic");
       this.AddTopicLeafMetaData(aTopicLeaf, theTopic);
       return aTopicLeaf;
     }
@@ -225,25 +219,25 @@ namespace TorneNex.SymeLix
     private void AddTopicLeafMetaData(
       XElement theTopicLeaf, XElement theTopic)
     {
-      theTopicLeaf.Add(new XAttribute((XName)"DisplayTitle", (object)this.GetTopicDisplayTitle(theTopic.Attribute((XName)"Title").Value)));
-      theTopicLeaf.Add(new XAttribute((XName)"DisplayBackground", (object)GetTopicDisplayBackground(theTopic)));
+      theTopicLeaf.Add(new XAttribute("DisplayTitle", this.GetTopicDisplayTitle(theTopic.Attribute("Title").Value)));
+      theTopicLeaf.Add(new XAttribute("DisplayBackground", GetTopicDisplayBackground(theTopic)));
       // Topics without UniformDocumentIdentifier get only title and background. They are not
       // selectable, highlighted or given an artefact identifier.
-      if (theTopic.Attribute((XName)"UniformDocumentIdentifier") != null)
+      if (theTopic.Attribute("UniformDocumentIdentifier") != null)
       {
-        theTopicLeaf.Add(new XAttribute((XName)"IllustrationStatusImageFilePath",
-          (object)GetTopicIllustrationStatusImageFilePath(theTopic)));
-        theTopicLeaf.Add(new XAttribute((XName)"IllustrationStatusHelpText",
-          (object)GetTopicIllustrationStatusHelpText(theTopic)));
-        theTopicLeaf.Add(new XAttribute((XName)"IsSelected", (object)"False"));
+        theTopicLeaf.Add(new XAttribute("IllustrationStatusImageFilePath",
+          GetTopicIllustrationStatusImageFilePath(theTopic)));
+        theTopicLeaf.Add(new XAttribute("IllustrationStatusHelpText",
+          GetTopicIllustrationStatusHelpText(theTopic)));
+        theTopicLeaf.Add(new XAttribute("IsSelected", "False"));
         theTopicLeaf.Add(new XAttribute(
-          (XName)"UniformDocumentIdentifier", (object)theTopic.Attribute((XName)"UniformDocumentIdentifier").Value));
-        theTopicLeaf.Add(new XAttribute((XName)"HighlightForeground", (object)"Red"));
-        theTopicLeaf.Add(new XAttribute((XName)"HighlightCursor", (object)"Hand"));
+          "UniformDocumentIdentifier", theTopic.Attribute("UniformDocumentIdentifier").Value));
+        theTopicLeaf.Add(new XAttribute("HighlightForeground", "Red"));
+        theTopicLeaf.Add(new XAttribute("HighlightCursor", "Hand"));
         theTopicLeaf.Add(new XAttribute(
-          (XName)"UniformArtefactIdentifier", (object)
+          "UniformArtefactIdentifier",
           TextIdentifierProvider.Instance.GetUniformArtefactIdentifier(
-            "Topic", theTopic.Attribute((XName)"UniformDocumentIdentifier").Value)));
+            "Topic", theTopic.Attribute("UniformDocumentIdentifier").Value)));
       }
     }
 
@@ -261,7 +255,7 @@ namespace TorneNex.SymeLix
           "IllustrationStatus-None-01x11.png"
           );
 
-      if (theTopic.Attribute((XName)"IllustrationStatus") != null)
+      if (theTopic.Attribute("IllustrationStatus") != null)
         return string.Format("{0}\\Data\\Images\\{1}",
           PathProvider.Instance.ApplicationRootDirectoryPath, GetTopicIllustrationStatusImageFileName(theTopic));
 
@@ -278,11 +272,11 @@ namespace TorneNex.SymeLix
       if (GetTopicDisplayBackground(theTopic) == "White")
         return "Datei ist keine Praxisanleitung.";
       
-      if (theTopic.Attribute((XName)"IllustrationStatusHelpText") != null)
-        return theTopic.Attribute((XName)"IllustrationStatusHelpText").Value;
+      if (theTopic.Attribute("IllustrationStatusHelpText") != null)
+        return theTopic.Attribute("IllustrationStatusHelpText").Value;
 
       throw new ArgumentException("Get illustration status text of topic '"
-        + theTopic.Attribute((XName)"Title").Value + "' failed.");
+        + theTopic.Attribute("Title").Value + "' failed.");
     }
 
     /// <summary>
@@ -291,7 +285,7 @@ namespace TorneNex.SymeLix
     /// </summary>
     private string GetTopicDisplayBackground(XElement theTopic)
     {
-      if( theTopic.Attribute((XName)"State") != null)
+      if( theTopic.Attribute("State") != null)
         return this.GetTopicStateColor(theTopic);
 
       return "White";
@@ -318,49 +312,49 @@ namespace TorneNex.SymeLix
     private string GetTopicStateColor(XElement theTopic)
     {
       // States are matched exactly and case-sensitively. Any other value aborts the tree.
-      if (theTopic.Attribute((XName)"State").Value == "released")
+      if (theTopic.Attribute("State").Value == "released")
         return "White";
-      if (theTopic.Attribute((XName)"State").Value == "finished")
+      if (theTopic.Attribute("State").Value == "finished")
         return "YellowGreen";
-      if (theTopic.Attribute((XName)"State").Value == "incomplete")
+      if (theTopic.Attribute("State").Value == "incomplete")
         return "Gold";
-      if (theTopic.Attribute((XName)"State").Value == "in work")
+      if (theTopic.Attribute("State").Value == "in work")
         return "Tomato";
-      if (theTopic.Attribute((XName)"State").Value == "ready")
+      if (theTopic.Attribute("State").Value == "ready")
         return "DarkGray";
-      if (theTopic.Attribute((XName)"State").Value == "created")
+      if (theTopic.Attribute("State").Value == "created")
         return "LightGray";
 
       throw new ArgumentException(string.Format(
         "Get state color of document '{0} failed, state '{1}' unknown.",
-        theTopic.Attribute((XName)"Title").Value, theTopic.Attribute((XName)"State").Value));
+        theTopic.Attribute("Title").Value, theTopic.Attribute("State").Value));
     }
 
     private string GetTopicIllustrationStatusImageFileName(XElement theTopic)
     {
       // Only these nine values are accepted. Each maps to an image under Data\Images.
-      if (theTopic.Attribute((XName)"IllustrationStatus").Value == "AllPossibleStepImages")
+      if (theTopic.Attribute("IllustrationStatus").Value == "AllPossibleStepImages")
         return "IllustrationStatus-AllPossibleStepImages-16x11.png";
-      if (theTopic.Attribute((XName)"IllustrationStatus").Value == "AllStepImages")
+      if (theTopic.Attribute("IllustrationStatus").Value == "AllStepImages")
         return "IllustrationStatus-AllStepImages-16x11.png";
-      if (theTopic.Attribute((XName)"IllustrationStatus").Value == "LessStepImages")
+      if (theTopic.Attribute("IllustrationStatus").Value == "LessStepImages")
         return "IllustrationStatus-LessStepImages-16x11.png";
-      if (theTopic.Attribute((XName)"IllustrationStatus").Value == "NoStepImages")
+      if (theTopic.Attribute("IllustrationStatus").Value == "NoStepImages")
         return "IllustrationStatus-NoStepImages-16x11.png";
-      if (theTopic.Attribute((XName)"IllustrationStatus").Value == "NotAllStepImages")
+      if (theTopic.Attribute("IllustrationStatus").Value == "NotAllStepImages")
         return "IllustrationStatus-NotAllStepImages-16x11.png";
-      if (theTopic.Attribute((XName)"IllustrationStatus").Value == "NotApplicable")
+      if (theTopic.Attribute("IllustrationStatus").Value == "NotApplicable")
         return "IllustrationStatus-NotApplicable-16x11.png";
-      if (theTopic.Attribute((XName)"IllustrationStatus").Value == "NotDefinable")
+      if (theTopic.Attribute("IllustrationStatus").Value == "NotDefinable")
         return "IllustrationStatus-NotDefinable-16x11.png";
-      if (theTopic.Attribute((XName)"IllustrationStatus").Value == "NotReady")
+      if (theTopic.Attribute("IllustrationStatus").Value == "NotReady")
         return "IllustrationStatus-NotReady-16x11.png";
-      if (theTopic.Attribute((XName)"IllustrationStatus").Value == "Omitted")
+      if (theTopic.Attribute("IllustrationStatus").Value == "Omitted")
         return "IllustrationStatus-Omitted-16x11.png";
 
       throw new ArgumentException(string.Format(
         "Get illustration status of document '{0} failed, state '{1}' unknown.",
-        theTopic.Attribute((XName)"Title").Value, theTopic.Attribute((XName)"IllustrationStatus").Value));
+        theTopic.Attribute("Title").Value, theTopic.Attribute("IllustrationStatus").Value));
     }
 
     #endregion
