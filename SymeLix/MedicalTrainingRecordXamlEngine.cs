@@ -37,18 +37,16 @@ namespace TorneNex.SymeLix
                                                                string theQualificationTitle)
         {
             // No InformationFilePath check here, so call sheets never get remarks.
-            XElement aTrainingCallSheets = GetCallSheetXamlXElement(new MedicalTrainingRecordFactory().GetTrainingCallSheetsData(theTraining,
-                                                                                                                                  theQualificationTitle));
-            return aTrainingCallSheets;
+            return GetCallSheetXamlXElement(new MedicalTrainingRecordFactory().GetTrainingCallSheetsData(theTraining,
+                                                                                                         theQualificationTitle));
         }
 
         public static XElement GetTrainingProcessingsXamlXElement(Training theTraining,
                                                             string theQualificationTitle)
         {
             // Like call sheets, processings are returned without remarks.
-            XElement aTrainingProcessings = GetProcessingXamlXElement(new MedicalTrainingRecordFactory().GetTrainingProcessingsData(theTraining,
-                                                                                                                                     theQualificationTitle));
-            return aTrainingProcessings;
+            return GetProcessingXamlXElement(new MedicalTrainingRecordFactory().GetTrainingProcessingsData(theTraining,
+                                                                                                           theQualificationTitle));
         }
 
         #endregion Public Methods ----------------------

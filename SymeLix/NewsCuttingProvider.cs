@@ -74,16 +74,16 @@ namespace TorneNex.SymeLix
         {
             get
             {
-                XElement aCoordinator = new XElement("NewsCuttings");
+                XElement aNewsCuttings = new XElement("NewsCuttings");
 
                 foreach (XElement aItem in myData.Elements("NewsCutting"))
                 {
-                    aCoordinator.Add(new XElement("NewsCutting",
+                    aNewsCuttings.Add(new XElement("NewsCutting",
                                                   GetNewsCuttingsReference(aItem.Attribute("Reference")),
                                                   new XAttribute(aItem.Attribute("Title")),
                                                   GetNewsCuttingsSource(aItem.Attribute("Source"))));
                 }
-                return aCoordinator;
+                return aNewsCuttings;
             }
         }
 
@@ -153,13 +153,13 @@ namespace TorneNex.SymeLix
 
         private ObservableCollection<string> GetNewsCuttingsTitles(string theType)
         {
-            ObservableCollection<string> aCoordinator = new ObservableCollection<string>();
+            ObservableCollection<string> aNewsCuttingsTitles = new ObservableCollection<string>();
 
             foreach (string aTitle in myData.Elements("Item").OrderBy(aTitle => aTitle.Value).Select(aTitle => aTitle.Value))
             {
-                aCoordinator.Add(aTitle);
+                aNewsCuttingsTitles.Add(aTitle);
             }
-            return aCoordinator;
+            return aNewsCuttingsTitles;
         }
 
         /// <summary>

@@ -28,18 +28,18 @@ namespace TorneNex.SymeLix
         {
             try
             {
-                XElement aCoordinator = new XElement("OpenDocumentReferences");
+                XElement anOpenDocumentReferences = new XElement("OpenDocumentReferences");
                 // AllDirectories includes every subfolder. One unreadable or malformed file aborts
                 // the whole scan.
-                IList<string> aDocumentFilesNames = Directory.GetFiles(PathProvider.Instance.ApplicationRootDirectoryPath,
+                IList<string> aDocumentFilePaths = Directory.GetFiles(PathProvider.Instance.ApplicationRootDirectoryPath,
                                                                        $"*.xhtml",
                                                                        SearchOption.AllDirectories)
                                                              .ToList();
-                foreach (string aDocumentFileName in aDocumentFilesNames)
+                foreach (string aDocumentFilePath in aDocumentFilePaths)
                 {
-                    aCoordinator.Add(GetDocumentData(aDocumentFileName));
+                    anOpenDocumentReferences.Add(GetDocumentData(aDocumentFilePath));
                 }
-                return aCoordinator;
+                return anOpenDocumentReferences;
             }
             catch (Exception e)
             {
@@ -94,15 +94,15 @@ namespace TorneNex.SymeLix
             if (aReferences.Count() == 0)
                 return null;
 
-            XElement aOpenQuestionReferences = new XElement("OpenReferences");
+            XElement anOpenReferences = new XElement("OpenReferences");
 
             foreach (XElement aReference in aReferences)
             {
-                aOpenQuestionReferences.Add(new XElement("Reference",
+                anOpenReferences.Add(new XElement("Reference",
                                                          new XAttribute("href", aReference.Attribute("href").Value),
                                                          aReference.Element(XhtmlDocumentProvider.XhtmlNamespace + "span").Value));
             }
-            return aOpenQuestionReferences;
+            return anOpenReferences;
         }
 
         #endregion Private Methods -----------

@@ -349,12 +349,12 @@ namespace TorneNex.SymeLix
                 if (aPathProvider == null)
                     throw new GarralioToolException("PathProvider configuration missing.");
 
-                var aPath = aPathProvider.Elements("Result")
+                var aResults = aPathProvider.Elements("Result")
                                          .Where(aResult => aResult.Attribute("Id").Value == theId)
                                          .ToList();
 
                 // E.g. root \a\b\c\app and Id "Pictures" give \a\b\Sf-Pictures.
-                if (!aPath.Any())
+                if (!aResults.Any())
                     return new DirectoryInfo(Path.Combine(ApplicationRootDirectoryPath,
                                                           "..",
                                                           "..",
@@ -366,7 +366,7 @@ namespace TorneNex.SymeLix
                 string aCandidate = String.Empty;
                 // Only the first matching Result with a DirectoryName counts. Later duplicates are
                 // ignored.
-                var aConfiguration = aPath.FirstOrDefault(aResult => aResult.Attribute("DirectoryName") != null);
+                var aConfiguration = aResults.FirstOrDefault(aResult => aResult.Attribute("DirectoryName") != null);
                 if (aConfiguration != null)
                 {
                     string aDirectoryName = aConfiguration.Attribute("DirectoryName").Value;

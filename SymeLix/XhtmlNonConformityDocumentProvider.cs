@@ -39,12 +39,12 @@ namespace TorneNex.SymeLix
     {
       // The template must hold exactly one span with id MissingDocumentPath, or Single throws. Its
       // relative path resolves against the working directory.
-      XElement aDocumentXDocument = XhtmlDocumentProvider.LoadDocument(new FileInfo(@"Data\Documents\NonConformityHandling\FileOrDirectoryNotFound.xhtml").FullName);
+      XElement aDocument = XhtmlDocumentProvider.LoadDocument(new FileInfo(@"Data\Documents\NonConformityHandling\FileOrDirectoryNotFound.xhtml").FullName);
 
-      aDocumentXDocument.Descendants(XhtmlDocumentProvider.XhtmlNamespace + "span")
-        .Where(aSapn => (aSapn.Attribute("id") != null) && (aSapn.Attribute("id").Value == "MissingDocumentPath")).Single().Value = theMissingDocumentPath;
+      aDocument.Descendants(XhtmlDocumentProvider.XhtmlNamespace + "span")
+        .Where(aSpan => (aSpan.Attribute("id") != null) && (aSpan.Attribute("id").Value == "MissingDocumentPath")).Single().Value = theMissingDocumentPath;
 
-      return aDocumentXDocument;
+      return aDocument;
     }
   }
 }

@@ -101,18 +101,18 @@ namespace TorneNex.SymeLix
     {
       List<XElement> aTitleItems = new List<XElement>();
       XElement aStudyContext = XElement.Load(@"Data\MedicalCases\Fallbeispiele.xml");
-      foreach (string aStudys in aStudyContext.Descendants("Fallbeispiel")
+      foreach (string aStudyTitle in aStudyContext.Descendants("Fallbeispiel")
         .Select(aStudy => aStudy.Attribute("Titel").Value).ToList())
       {
-        aTitleItems.Add(GetTitleItem("Studys", @"Data\MedicalCases\Fallbeispiele.xml", aStudys,
-          string.Format("//Fallbeispiel[@Titel = '{0}']", aStudys)));
+        aTitleItems.Add(GetTitleItem("Studys", @"Data\MedicalCases\Fallbeispiele.xml", aStudyTitle,
+          string.Format("//Fallbeispiel[@Titel = '{0}']", aStudyTitle)));
       }
 
       // Archived case studies follow the same one-case-per-file rule as archived emergencies.
       foreach (string anArchiveFilePath in System.IO.Directory.GetFiles("Archive", "Fallbeispiel--*.xml", SearchOption.AllDirectories))
       {
-        string anEmergencyCase = XElement.Load(anArchiveFilePath).Attribute("Titel").Value;
-        aTitleItems.Add(GetTitleItem("Studys", anArchiveFilePath, anEmergencyCase,
+        string aStudyTitle = XElement.Load(anArchiveFilePath).Attribute("Titel").Value;
+        aTitleItems.Add(GetTitleItem("Studys", anArchiveFilePath, aStudyTitle,
           "/"));
       }
 
@@ -167,11 +167,11 @@ namespace TorneNex.SymeLix
     {
       List<XElement> aTitleItems = new List<XElement>();
       XElement aNoteContext = XElement.Load(@"Data\Supplements\Notes.xml");
-      foreach (string extract in aNoteContext.Descendants("Note")
+      foreach (string aNoteTitle in aNoteContext.Descendants("Note")
         .Select(aNote => aNote.Attribute("Title").Value).ToList())
       {
-        aTitleItems.Add(GetTitleItem("SupplementNotes", @"Data\Supplements\Notes.xml", extract,
-          string.Format("//Note[@Title = '{0}']", extract)));
+        aTitleItems.Add(GetTitleItem("SupplementNotes", @"Data\Supplements\Notes.xml", aNoteTitle,
+          string.Format("//Note[@Title = '{0}']", aNoteTitle)));
       }
 
       return aTitleItems;
