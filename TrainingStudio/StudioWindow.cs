@@ -993,15 +993,15 @@ namespace TorneNex.SymeLix
             {
                 if ( myDefinitionTrainingSequencesListBox.SelectedItems.Count > 0 )
                 {
-                    int SelectedIndex = myDefinitionTrainingSequencesListBox.SelectedIndex;
-                    if ( SelectedIndex < myDefinitionTrainingSequencesListBox.Items.Count - 1 )
+                    int aSelectedIndex = myDefinitionTrainingSequencesListBox.SelectedIndex;
+                    if ( aSelectedIndex < myDefinitionTrainingSequencesListBox.Items.Count - 1 )
                     {
                         // Swaps the selected sequence with the one below it. The list is rebuilt
                         // from the training because the provider builds its items once, and the
                         // moved scene is selected again at its new index.
-                        myDefinitionTabTraining.ToggleSequences ( SelectedIndex, SelectedIndex + 1 );
+                        myDefinitionTabTraining.ToggleSequences ( aSelectedIndex, aSelectedIndex + 1 );
                         myDefinitionTrainingSequencesListBox.ItemsSource = new TrainingSequenceListProvider( myDefinitionTabTraining ).TitleItems;
-                        myDefinitionTrainingSequencesListBox.SelectedIndex = SelectedIndex + 1;
+                        myDefinitionTrainingSequencesListBox.SelectedIndex = aSelectedIndex + 1;
                     }
                 }
                 else
@@ -1017,13 +1017,13 @@ namespace TorneNex.SymeLix
             {
                 if ( myDefinitionTrainingSequencesListBox.SelectedItems.Count > 0 )
                 {
-                    int SelectedIndex = myDefinitionTrainingSequencesListBox.SelectedIndex;
-                    if ( SelectedIndex > 0 )
+                    int aSelectedIndex = myDefinitionTrainingSequencesListBox.SelectedIndex;
+                    if ( aSelectedIndex > 0 )
                     {
                         // Same as moving down, with the neighbour above. Index 0 cannot move up.
-                        myDefinitionTabTraining.ToggleSequences ( SelectedIndex, SelectedIndex - 1 );
+                        myDefinitionTabTraining.ToggleSequences ( aSelectedIndex, aSelectedIndex - 1 );
                         myDefinitionTrainingSequencesListBox.ItemsSource = new TrainingSequenceListProvider( myDefinitionTabTraining ).TitleItems;
-                        myDefinitionTrainingSequencesListBox.SelectedIndex = SelectedIndex - 1;
+                        myDefinitionTrainingSequencesListBox.SelectedIndex = aSelectedIndex - 1;
                     }
                 }
                 else
@@ -1061,12 +1061,12 @@ namespace TorneNex.SymeLix
             {
                 if ( myDefinitionTrainingSequencesListBox.SelectedItems.Count > 0 )
                 {
-                    int SelectedIndex = myDefinitionTrainingSequencesListBox.SelectedIndex;
-                    if ( SelectedIndex != -1 )
+                    int aSelectedIndex = myDefinitionTrainingSequencesListBox.SelectedIndex;
+                    if ( aSelectedIndex != -1 )
                     {
                         // The sequence list is rebuilt after the removal, and no scene is selected
                         // afterwards.
-                        myDefinitionTabTraining.RemoveSequence( SelectedIndex );
+                        myDefinitionTabTraining.RemoveSequence( aSelectedIndex );
                         myDefinitionTrainingSequencesListBox.ItemsSource = new TrainingSequenceListProvider( myDefinitionTabTraining ).TitleItems;
                     }
                 }
@@ -1368,13 +1368,13 @@ namespace TorneNex.SymeLix
             // SelectionChanged handler. That handler resets the Definition tab and reloads the
             // training from the file, which rebuilds the sequences list. The index is kept here so
             // the same scene can be reselected afterwards.
-            int SelectedIndex = myDefinitionTrainingSequencesListBox.SelectedIndex;
+            int aSelectedIndex = myDefinitionTrainingSequencesListBox.SelectedIndex;
             SaveDefinitionTraining( theTrainingFilePath );
             ReloadAllData( );
             ReinitializeSelectionTrainingsStoryBooksListBox( theTrainingFilePath );            InitializeArchiveUserTrainingsStoryBooksListBox( );
             // Restores the scene selection that the reload cleared. If the saved training now has
             // fewer scenes, this index may no longer point at an item.
-            myDefinitionTrainingSequencesListBox.SelectedIndex = SelectedIndex;
+            myDefinitionTrainingSequencesListBox.SelectedIndex = aSelectedIndex;
         }
 
         void ExportDefinitionTraining( string theSourceFilePath, string theTargetFilePath )
@@ -1432,9 +1432,9 @@ namespace TorneNex.SymeLix
             // CreateUserTrainingFileName are not prefixed twice. For user "user01", "Kurs.xml"
             // becomes "Data-User\Trainings\Fallsammlung--user01--Kurs.xml", and
             // "Fallsammlung--user01--Kurs.xml" keeps its name.
-            string creatorPrefix = string.Format( "Fallsammlung--{0}--", new System.Text.RegularExpressions.Regex( "[^A-Za-z0-9]" ).Replace( Environment.GetEnvironmentVariable( "USERNAME" ), "" ) );
-            if ( theTrainingFileName.StartsWith( creatorPrefix ) ) return string.Format( @"Data-User\Trainings\{0}", theTrainingFileName );
-            else return string.Format( @"Data-User\Trainings\{0}{1}", creatorPrefix, theTrainingFileName );
+            string aCreatorPrefix = string.Format( "Fallsammlung--{0}--", new System.Text.RegularExpressions.Regex( "[^A-Za-z0-9]" ).Replace( Environment.GetEnvironmentVariable( "USERNAME" ), "" ) );
+            if ( theTrainingFileName.StartsWith( aCreatorPrefix ) ) return string.Format( @"Data-User\Trainings\{0}", theTrainingFileName );
+            else return string.Format( @"Data-User\Trainings\{0}{1}", aCreatorPrefix, theTrainingFileName );
         }
         
         bool IsDataFileExisting( )
